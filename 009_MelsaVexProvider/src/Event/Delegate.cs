@@ -1,0 +1,4 @@
+namespace MelsaVex.Provider.Event
+{
+    public delegate bool ISBNHUEventHandler(object sender, ISBNHUEventArgs e);
+}
