@@ -6,12 +6,8 @@ using System.Resources;
 using Microsoft.Win32;
 
 using BelteTix.QueryProvider;
-using BelteTix.PropertyProvider;
-using BelteTix.UTProvider;
-using BelteTix.UIProvider;
 
 using MelsaVex.Helper.Logger;
-using MelsaVex.Helper.Message;
 using MelsaVex.Helper.DataObject;
 using MelsaVex.Provider.DataType;
 
@@ -23,7 +19,7 @@ namespace MelsaVex.Provider.ConfigProvider
     public class AmtGeneralInfoProvider : BaseProvider
     {
 
-        public AmtGeneralInfoProvider() : base (ISBNHUProviderType.AmtInfo)
+        public AmtGeneralInfoProvider() : base (ISBNHUProviderType.AmtGeneralInfo)
         {
         }
 

@@ -14,7 +14,6 @@ using ManageabilityStack;
 
 namespace AmtProvHelper
 {
-    public delegate void AmtResetPasswordStateChangedHandler(object sender);
     /// <summary>
     /// This class is used to reset ITD and AMT password.
     /// </summary>
@@ -72,7 +71,7 @@ namespace AmtProvHelper
         {
             get
             {
-                enumAmtProvError retVal = enumAmtProvError.unkownErr;
+                enumAmtProvError retVal = enumAmtProvError.ok;
                 lock (m_objLock)
                 {
                     retVal = this.m_err;

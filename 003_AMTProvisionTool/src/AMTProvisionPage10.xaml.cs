@@ -216,7 +216,7 @@ namespace AMTProvisionTool
             else if (type == ProvisionEventType.finished)
             {
                 // Operation finished and Success.
-                if (ap.TaskError == enumTaskError.noErr)
+                if (ap.TaskError == enumTaskError.none)
                 {
                     // go to next page
                     m_bInProvisioning = false;

@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using System.Security.Principal;
 using System.Windows.Threading;
 using System.Management;
-using ISBNetworkHealthUtility.ServiceReference1;
 using MelsaVex.Helper.Utility;
 
 namespace AMTProvisionTool
@@ -318,7 +317,7 @@ namespace AMTProvisionTool
 
             if (type == ProvisionEventType.finished)
             {
-                if (w.TaskError == enumTaskError.None)
+                if (w.TaskError == enumTaskError.none)
                 {
                     m_bInProvisioning = false;
                     Wizard.MoveNextPage();

@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Security.Cryptography;
-using Obrotro.IsbHealthUtilityClient;
-using Obrotro.AmtConfiguration.Server;
 
 using AMTProvisionTool;
 

@@ -204,7 +204,7 @@ namespace AMTProvisionTool
             }
             string strMsg = string.Empty;
 
-            if (AmtWrapper.TaskError == eNextProvError.NEXT_PROV_ERR_FREE)
+            if (AmtWrapper.TaskError == enumTaskError.none)
             {
                 m_bInUncover = false;
                 progressBar1.Value = 100;

@@ -238,7 +238,7 @@ namespace AMTProvisionTool
 				// 正常结束
 				case ProvisionEventType.finished:
 					{
-						if (amtObj.TaskError == enumTaskError.noErr)
+						if (amtObj.TaskError == enumTaskError.none)
 						{
 							// 成功完成激活，跳转到Last页面
 							m_bInProvisioning = false;

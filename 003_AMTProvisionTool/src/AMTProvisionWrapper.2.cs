@@ -8,7 +8,6 @@ using System.Windows.Controls; //TreeViewItem
 using MelsaVex.Helper.Utility;
 using ManageabilityStack;
 using MelsaVex.Helper;
-using amtconfigservercom; //AMT Wsman log
 using PlatformDetectionWrapper;
 using System.Net; //Socket endpoint
 using System.Net.Sockets;
@@ -409,11 +408,11 @@ namespace AMTProvisionTool
                     PlatformDetection pd = new PlatformDetection();
                     string msgDshow = string.Empty;
                     PlatformType pfType = pd.QueryPlatfrom(ref msgDshow);
-                    if (pfType == PlatformType.PlatformType_PV)
+                    if (pfType == PlatformType.Q57)
                     {
                            type = AmtType.amtPiketon;
                     }
-                    else if (pfType == PlatformType.PlatformType_CPT)
+                    else if (pfType == PlatformType.QM57)
                     {
                             type = AmtType.amtCalpella;
                     }

@@ -32,7 +32,7 @@ namespace AMTProvisionTool
             {
                 string ret = string.Empty;
                 PlatformType pfType = pf.QueryPlatfrom(ref ret);
-                if (pfType == PlatformType.PLATFORM_TYPE_CALPELLA)
+                if (pfType == PlatformType.QM57)
                 {
                     wrapper = new AmtCalpella3rdProvisionWrapper();
                 }
@@ -101,11 +101,11 @@ namespace AMTProvisionTool
                     PlatformType pfType = pf.QueryPlatfrom(ref ret);
                     // A 6.0 platform that is neither of these two chipsets gets no wrapper here
                     // and returns null.
-                    if (pfType == PlatformType.PLATFORM_TYPE_PIKETON)
+                    if (pfType == PlatformType.Q57)
                     {
                         wrapper = new AmtPiketonProvisionWrapper(AmtType.amtPiketon);
                     }
-                    else if (pfType == PlatformType.PLATFORM_TYPE_CALPELLA)
+                    else if (pfType == PlatformType.QM57)
                     {
                         wrapper = new AmtCalpellaProvisionWrapper(AmtType.amtCalpella);
                     }
@@ -142,11 +142,11 @@ namespace AMTProvisionTool
                 {
                     string ret = string.Empty;
                     PlatformType pfType = pf.QueryPlatfrom(ref ret);
-                    if (pfType == PlatformType.PLATFORM_TYPE_PIKETON)
+                    if (pfType == PlatformType.Q57)
                     {
                         wrapper = new AmtPiketonProvisionWrapper(AmtType.amtPiketon);
                     }
-                    else if (pfType == PlatformType.PLATFORM_TYPE_CALPELLA)
+                    else if (pfType == PlatformType.QM57)
                     {
                         wrapper = new AmtCalpellaProvisionWrapper(AmtType.amtCalpella);
                     }

@@ -147,7 +147,7 @@ namespace AMTProvisionTool
         {
             // On failure, m_existingUsers is written back so the device returns to its ACLs from
             // before this task. It stays null when the read failed, and then nothing is rewritten.
-            if (Error != enumTaskError.noError)
+            if (Error != enumTaskError.none)
             {
                 if (m_existingUsers != null && m_computer != null && m_computer.State == AmtSystemObjState.Attached
                     && m_computer.SecurityAdmin != null)

@@ -2,8 +2,6 @@ using System;
 using MelsaVex.Helper.Constant;
 using MelsaVex.Helper.Logger;
 using ManageabilityStack;
-using ManageabilityStack.AmtWatchDog;
-using ManageabilityStack.AmtPostControl;
 
 namespace AMTProvisionTool
 {
@@ -155,7 +153,7 @@ namespace AMTProvisionTool
 
         public override bool PostExecute()
         {
-            if (Error != enumTaskError.noError)
+            if (Error != enumTaskError.none)
             {
                 if (m_watchdog != null)
                 {

@@ -1,12 +1,8 @@
 namespace AMTProvisionTool
 {
     using System;
-    using ISBNetworkHealthUtility;
     using MelsaVex.Helper.Utility;
     using System.Windows;
-    using AMTProvisionTool.Helper.USB;
-    using AmtConfigurationServer;
-    using AMTProvisionTool.Helper;
 
     /// <summary>
     /// AMT4.1 Provision Wrapper

@@ -1,11 +1,8 @@
 namespace AMTProvisionTool
 {
     using System;
-    using ISBNetworkHealthUtility;
     using MelsaVex.Helper.Utility;
     using System.Windows;
-    using AMTProvisionTool.Helper.USB;
-    using AmtConfigurationServer;
 
     /// <summary>
     /// AMT5.0 Provision Wrapper

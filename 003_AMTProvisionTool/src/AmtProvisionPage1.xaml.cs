@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using MelsaVex.Provider.ConfigProvider;
 using MelsaVex.Helper.Logger;
 using MelsaVex.Helper.Utility;
-using MelsaVex.Provider.NetConfig;
 using AmtProvHelper;
 
 namespace AMTProvisionTool
@@ -562,7 +561,7 @@ namespace AMTProvisionTool
 							else
 								if (ThreadState == enumThreadState.toRunning)
 								{
-									if (iTimeout == 0 || arph.State == enumAmtRetrievePasswordState.OK)
+									if (iTimeout == 0 || arph.State == enumAmtRetrievePasswordState.finished)
 									{
 										break;
 									}
@@ -571,7 +570,7 @@ namespace AMTProvisionTool
 						Thread.Sleep(1000);
 
 					}
-					if (arph.Error == enumAmtRetrievePasswordError.noErr)
+					if (arph.Error == enumAmtRetrievePasswordError.ok)
 					{
 						ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info, "UIDetectAMTThreadProc", "Read ITD Blob Ok");
 						wrapper.m_params.ExistingITDBlob = arph.ITDBlob;
@@ -685,7 +684,7 @@ namespace AMTProvisionTool
 			if (bAmtSupport == false)
 			{
 
-				ProcessDumbWrapper(pd.IsB43WithoutAmt() ? DumbAmtProvisionWrapper.enumDumbAmtCauses.b43WOAMT : DumbAmtProvisionWrapper.enumDumbAmtCauses.platformNotSupport);
+				ProcessDumbWrapper(pd.IsB43WithoutAmt() ? DumbAmtProvisionWrapper.enumDumbAmtCauses.b43WithoutAmt : DumbAmtProvisionWrapper.enumDumbAmtCauses.amtFeatureNotSupported);
 				return true;
 			}
 

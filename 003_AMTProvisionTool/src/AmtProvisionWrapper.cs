@@ -10,25 +10,15 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using ManageabilityStack;
-using ManageabilityStack.HELPERS;
-using ManageabilityStack.HeciMeInfo;
-using ManageabilityStack.HIPCHelpers;
-using ManageabilityStack.HardwareInfo;
-using ManageabilityStack.WSMANResult;
+using static ManageabilityStack.HeciMeInfo;
 using MelsaVex.Helper.Setting;
-using CommonSetting = MelsaVex.Helper.Setting.CommonSettings;
-using MelsaVex.Helper.USBProvider;
-using MelsaVex.Helper.Utility.AmtProvUtility;
-using MelsaVex.Helper.NetWork;
+using static MelsaVex.Helper.Utility.AmtProvUtility;
 using MelsaVex.Helper;
 using MelsaVex.Helper.Logger;
 using AMTProvisionTool.Properties;
 using PlatformDetectionWrapper;
 using MelsaVex.Helper.Utility;
 using CommonDef = AMTProvisionTool.CommonDef;
-using HelpersResource = MelsaVex.Helper.Resources;
-using ISBNetHealthUtilityClient.WSClient;
-using ISBNetHealthUtilityClient.ISBNHUWS.Responses;
 
 namespace AMTProvisionTool
 {

@@ -1,6 +1,5 @@
 using System;
 using AMTProvisionTool.Properties;
-using MelsaVex.Helper.Agent;
 
 namespace AMTProvisionTool
 {
@@ -180,7 +179,7 @@ namespace AMTProvisionTool
             // The outcome comes solely from Error; any error value other than none marks the task
             // as failed.
             this.Status = (enumTaskError.none == this.Error) ?
-                enumTaskStatus.completed : enumTaskStatus.failed;
+                enumTaskStatus.ok : enumTaskStatus.failed;
             return true;
         }
 
@@ -190,6 +189,21 @@ namespace AMTProvisionTool
         }
 
         #endregion
+
+        /// <summary>
+        /// For tasks that work on the session ConnectAmtTask published: false, with the not-connected
+        /// error set, when there is none.
+        /// </summary>
+        protected bool CheckAmtConnected()
+        {
+            ManageabilityStack.AmtSystem amt = m_wrapper.Amt;
+            if (amt != null && amt.State == ManageabilityStack.AmtSystemObjState.Connected)
+                return true;
+            LastErrorMessage = string.Format(Resources.strAmtNotConnectedErr, CommonDef.IntelAmtName, CommonDef.IntelAmtName);
+            Error = enumTaskError.amtNotConnectedErr;
+            Status = enumTaskStatus.failed;
+            return false;
+        }
 
         /// <summary>
         /// Uses the exact runtime type, so subclasses of the exempted tasks are not exempted. Each

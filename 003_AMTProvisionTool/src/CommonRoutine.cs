@@ -12,7 +12,6 @@ using System.Net;
 using AMTProvisionTool.Properties;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
-using ISBNetworkHealthUtility;
 using MelsaVex.Helper;
 using MelsaVex.Helper.Constant;
 using MelsaVex.Helper.Logger;
@@ -84,17 +83,17 @@ namespace AMTProvisionTool
 
         public static byte[] Generate3PDSPassword(string answer1, string answer2, string answer3)
         {
-            return Utility.AmtProvUtility.Generate3PDSPassword(answer1, answer2, answer3);
+            return AmtProvUtility.Generate3PDSPassword(answer1, answer2, answer3);
         }
 
         public static string GenerateRandomPassword()
         {
-            return Utility.AmtProvUtility.GenerateRandomPassword();
+            return AmtProvUtility.GenerateRandomPassword();
         }
 
         public static bool CheckPasswordComplexity(string password)
         {
-            return Utility.AmtProvUtility.CheckPasswordComplexity(password);
+            return AmtProvUtility.CheckPasswordComplexity(password);
         }
 
         public static bool ValidateIp(string ip)
@@ -105,12 +104,12 @@ namespace AMTProvisionTool
 
         public static bool IsLoopbackIp(string sIP)
         {
-            return Utility.AmtProvUtility.IsLoopbackIp(sIP);
+            return AmtProvUtility.IsLoopbackIp(sIP);
         }
 
         public static bool IsLocalIP(string sIP)
         {
-            return Utility.AmtProvUtility.IsLocalIP(sIP);
+            return AmtProvUtility.IsLocalIP(sIP);
         }
 
         public static bool IsInSubnet(string refIp, string netMaskIp, string gateWayIp)

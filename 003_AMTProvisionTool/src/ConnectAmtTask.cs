@@ -107,7 +107,7 @@ namespace AMTProvisionTool
 
         public override bool Execute()
         {
-            base.Status = AmtTask.enumTaskStatus.inProgress;
+            base.Status = enumTaskStatus.inProgress;
             
             //delete the current connection first
             try
@@ -179,7 +179,7 @@ namespace AMTProvisionTool
 
         public override bool PostExecute()
         {
-            if (Error == enumTaskError.unknown)
+            if (Error == enumTaskError.none)
             {
                 // The new session is published only when no error was recorded; on failure
                 // m_wrapper.Amt stays null.

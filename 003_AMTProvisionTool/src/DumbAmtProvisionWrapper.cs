@@ -1,9 +1,7 @@
 using System;
 using System.Management;
-using Microsoft.ISBU.AMT.CommonControl;
 using ManageabilityStack;
 using AMTProvisionTool.Properties;
-using AmtConfigurationServerWrapper.Provisioning.Amt;
 
 namespace AMTProvisionTool
 {
@@ -118,7 +116,7 @@ namespace AMTProvisionTool
 			return false;
 		}
 
-		public virtual bool ClearUsbCollateral()
+		public override bool ClearUsbCollateral()
 		{
 			return true;
 		}

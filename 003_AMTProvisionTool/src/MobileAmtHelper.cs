@@ -1,7 +1,7 @@
 using System;
 using AMTProvisionTool;
 using AMTProvisionTool.Properties;
-using MelsaVex.Helper.Utility.AmtProvUtility;
+using static MelsaVex.Helper.Utility.AmtProvUtility;
 
 namespace AMTProvisionTool
 {

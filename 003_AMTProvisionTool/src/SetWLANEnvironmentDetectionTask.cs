@@ -1,7 +1,7 @@
 using System;
 
 using ManageabilityStack;
-using ZENLALIXNetworkHealthUtility.Helper.Logger;
+using MelsaVex.Helper.Logger;
 
 
 namespace AMTProvisionTool

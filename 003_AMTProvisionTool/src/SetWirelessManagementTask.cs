@@ -2,8 +2,8 @@ using System;
 
 using ManageabilityStack;
 
-using ZENLALIXNetworkHealthUtility.Helper.Logger;
-using ZENLALIXNetworkHealthUtility.Helper.Utility;
+using MelsaVex.Helper.Logger;
+using MelsaVex.Helper.Utility;
 
 namespace AMTProvisionTool
 {

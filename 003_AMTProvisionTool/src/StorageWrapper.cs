@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ManageabilityStack;
-using ManageabilityStack.Debugger;
 using MelsaVex.Helper.Logger;
-using MelsaVex.Helper.Agent;
 
 namespace AMTProvisionTool
 {

@@ -1,8 +1,8 @@
 using System;
 
 using ManageabilityStack;
-using ZENLALIXNetworkHealthUtility.Helper.Logger;
-using ZENLALIXNetworkHealthUtility.Helper.Utility;
+using MelsaVex.Helper.Logger;
+using MelsaVex.Helper.Utility;
 
 using AmtProvHelper;
 
@@ -127,7 +127,7 @@ namespace AMTProvisionTool
                     {
                         // The block is created at the maximum size rather than blockSize, so later
                         // writes of any blob that passed the size check fit.
-                        block = m_storage.CreateBlock(Constant.Pds_enterprise, Constant.Pds_vendor, Constant.Pds_application, Constant.Pds_blockMEBx, m_params.BlockGuidFor3PDS, (uint)Constant.Pds_maxBlockSize, false);
+                        block = m_storage.CreateBlock(Constant.Pds_enterprise, Constant.Pds_vendor, Constant.Pds_application, Constant.Pds_blockMEBx, m_params.BlockGuidFor3PDS, Constant.Pds_maxBlockSize, false);
                     }
                     catch (Exception e1)
                     {
@@ -193,7 +193,7 @@ namespace AMTProvisionTool
         /// </summary>
         public override bool PostExecute()
         {
-            if (Error != enumTaskError.successful && m_storage != null)
+            if (Error != enumTaskError.none && m_storage != null)
             {
                 try
                 {

@@ -1,5 +1,4 @@
 using System.Management;
-using PlatformDetection;
 using AMTProvisionTool.Properties;
 
 

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Management;
 using System.Net.NetworkInformation;
 using ManageabilityStack;
-using ManageabilityStack.Debugger;
 using MelsaVex.Helper.Logger;
-using MelsaVex.Helper.Agent;
 
 namespace AMTProvisionTool
 {

@@ -236,11 +236,6 @@ namespace AMTProvisionTool
         unknown = 255
     }
 
-    public enum AmtPasswordCtrlType
-    {
-        currentPassword, newPassword, confirmPassword
-    }
-
     /// <summary>
     /// Flag enum representing the BinFile validation status
     /// </summary>

@@ -16,7 +16,7 @@ namespace MelsaVex.Provider.QueryProvider
     public class AMTQueryProvider : BaseInventoryQueryProvider
     {
         public AMTQueryProvider()
-            : base(ISBNHUQueryProviderType.AMTQuery)
+            : base(ISBNHUQueryProviderType.AMT)
         {
 
         }

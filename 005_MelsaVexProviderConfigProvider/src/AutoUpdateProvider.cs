@@ -3,11 +3,8 @@ using System;
 
 using BelteTix.QueryProvider;
 using MelsaVex.Provider.DataType;
-using ISBNHUHelper.Helper;
-using ISBNHUHelper.Helper.Constant;
 using MelsaVex.Helper.Logger;
 using MelsaVex.Helper.DataObject;
-using MelsaVex.Helper.DataObject.InventoryData;
 
 
 namespace MelsaVex.Provider.ConfigProvider
@@ -16,7 +13,7 @@ namespace MelsaVex.Provider.ConfigProvider
     {
         
         public AutoUpdateProvider()
-            : base(DataType.ISBNHUProviderType.AutoUpdateProvider)
+            : base(DataType.ISBNHUProviderType.AutoUpdate)
         {
         }
 

@@ -1,21 +1,14 @@
 using System;
 using System.Diagnostics;
-using ISBNetworkHealthUtility;
 using MelsaVex.Helper;
-using MelsaVex.Helper.EnumHelper;
-using MelsaVex.Helper.DeviceUtility;
 using MelsaVex.Helper.DataObject;
-using ISBNetworkHealthUtility.Impl.FileOperate;
-using MelsaVex.Provider.ProviderContainer;
 using MelsaVex.Provider.DataType;
 using System.Net.NetworkInformation;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using System.IO;
-using ISBNetworkHealthUtility.Common;
 using MelsaVex.Helper.RegistryHelper;
 using BelteTix;
-using ISBNHUHelper;
 using BelteTix.QueryProvider;
 using UDMService;
 namespace MelsaVex.Provider.ConfigProvider
@@ -30,9 +23,9 @@ namespace MelsaVex.Provider.ConfigProvider
         private string INSTALLKEY = "install";
 
         /// <summary>
-        /// Registers this provider under the PC provider type.
+        /// Registers this provider under the IntelMST provider type.
         /// </summary>
-        public IntelMSTProvider() : base(ISBNHUProviderType.PC)
+        public IntelMSTProvider() : base(ISBNHUProviderType.IntelMST)
         {
         }
 

@@ -426,7 +426,7 @@ namespace iSBNetworkHealthUtility
                 while (true)
                 {
                     HVRet = PlatformDetection.ValidateItdPlatform();
-                    if (HVRet == PlatformDetectionWrapper.HV_ERROR.HV_ERROR_SUCCESS)
+                    if (HVRet == PlatformDetectionWrapper.HV_ERROR.HV_OK)
                     {
                         break;
                     }
@@ -436,7 +436,7 @@ namespace iSBNetworkHealthUtility
                         // other failure code shuts down silently.
                         if (counter >= maxcount)
                         {
-                            if (PlatformDetectionWrapper.HV_ERROR.HV_WRONG_SYSTEM_CONFIGURATION == HVRet)
+                            if (PlatformDetectionWrapper.HV_ERROR.OS_NOT_SUPPORTED == HVRet)
                             { 
                                 // Server 2003 can't be set the registry
                                 // Log to the event log
@@ -446,7 +446,7 @@ namespace iSBNetworkHealthUtility
                                               1, DialogGenericMsgBox2.enumButtons.OK, false);
                                 wndErrorMsgBox.ShowDialog();
                             }
-                            else if (PlatformDetectionWrapper.HV_ERROR.HV_UNSUPPORT_PLATFORM == HVRet)
+                            else if (PlatformDetectionWrapper.HV_ERROR.HARDWARE_NOT_SUPPORTED == HVRet)
                             {
                                 DialogGenericMsgBox2 wndErrorMsgBox = new DialogGenericMsgBox2(null, true, iSBNetworkHealthUtility.Properties.Resources.String_ProductName,
                                               String.Format(iSBNetworkHealthUtility.Properties.Resources.String_APP_PlatformValidationFailure, iSBNetworkHealthUtility.Properties.Resources.String_ProductName),
@@ -649,7 +649,7 @@ namespace iSBNetworkHealthUtility
                     // window takes over the launch, and returning false stops Startup without
                     // calling Shutdown here, so the application keeps running for the splash.
                     if (m_bAutoStartup == true
-                        && AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.TRUE_TO_LAUNCH_AMT_TOOL == AmtProvHelper.AmtGeneralHelper.IsLaunchAmtTool(m_bAutoStartup, ref errStatusCode))
+                        && AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.launch == AmtProvHelper.AmtGeneralHelper.IsLaunchAmtTool(m_bAutoStartup, ref errStatusCode))
                     {
                         WindowSplash wndSplash = new WindowSplash(WindowSplash.enumNextJob.LaunchAMTProvisionTool);
                         wndSplash.Show();
@@ -872,9 +872,8 @@ namespace iSBNetworkHealthUtility
 
         public bool IsNoITDPrivilege()
         {
-            // The mode value is compared as a whole against one fixed code returned by the tray
-            // icon.
-            return (0x01020001L == SystemTrayIcon.GetTrayIconModeByITDPrivilege());
+            // A user without the right gets the disabled endpoint mode from the tray icon.
+            return ((long)eTrayIconMode.TrayIconMode_DisabledEndpoint == SystemTrayIcon.GetTrayIconModeByITDPrivilege());
         }
 
         public SystemTrayIcon GetTrayIcon()

@@ -589,7 +589,7 @@ namespace iSBNetworkHealthUtility
         {
             // Only a Stopped state with no user cancel signals completion; after a cancel the
             // event is already set by CancelPasswordChange, so a second Set is avoided.
-            if ((enumAmtRetrievePasswordState.Stopped == helper.State)
+            if ((enumAmtRetrievePasswordState.finished == helper.State)
                 && (!m_bCanceledByUser)
                 )
             {
@@ -627,7 +627,7 @@ namespace iSBNetworkHealthUtility
                 return;
             }
 
-            if (enumAmtRetrievePasswordError.Success == eAmtRetrievePasswordError)
+            if (enumAmtRetrievePasswordError.ok == eAmtRetrievePasswordError)
             {
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info, "UI - Change Password", "RetrievePassowrdFinishedOnUIThreadProc -- {0}", "Successful");
 
@@ -675,7 +675,7 @@ namespace iSBNetworkHealthUtility
                         // A timeout is reported through the same finish path as a failed change,
                         // using the General error so the result panel shows the general failure
                         // text with Retry.
-                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, delg0, enumAmtProvError.General);
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, delg0, enumAmtProvError.noVproErr);
                         break;
                     }
                 }
@@ -720,7 +720,7 @@ namespace iSBNetworkHealthUtility
         {
             // Only a Stopped state with no user cancel signals completion, mirroring the retrieve
             // handler.
-            if ((enumAmtProvState.Stopped == helper.State)
+            if ((enumAmtProvState.finished == helper.State)
                 && (!m_bCanceledByUser)
                 )
             {
@@ -763,7 +763,7 @@ namespace iSBNetworkHealthUtility
                 return;
             }
 
-            if (enumAmtProvError.Success == eAmtProvError)
+            if (enumAmtProvError.ok == eAmtProvError)
             {
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info, "UI - Change Password", "ChangedPassowrdFinishedOnUIThreadProc -- {0}", "Successful");
                 ChangePasswordResultInfo.Text = string.Format(Properties.Resources.String_Dlg_ChangeWmiPwd_Success, Properties.Resources.String_ProductName);

@@ -6,18 +6,12 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using MelsaVex.Provider.ConfigProvider;
 using ISBNetworkHealthUtility.Configuration;
-using ISBNetworkHealthUtility.QOS;
 using MelsaVex.Helper.DataObject;
 using MelsaVex.Helper.Constant;
-using ISBNetworkHealthUtility.Wrapper;
-using ISBNetworkHealthUtility.Wrapper.Protected;
 using System.Windows.Interop;
-using ISBNetworkHealthUtility.ServiceProvided;
-using ISBNetworkHealthUtility.Monitor;
 using System.Windows.Controls.Primitives;
 using System.Windows.Shell;
 using System.ServiceProcess;
-using ISBNetworkHealthUtility.NativeWrapper;
 
 namespace iSBNetworkHealthUtility
 {

@@ -268,7 +268,7 @@ namespace iSBNetworkHealthUtility
         /// </summary>
         private void m_RetrievePwdHelper_AmtRetrievePasswordStateChangedEvent(AmtRetrievePasswordHelper helper)
         {
-            if (helper.State == enumAmtRetrievePasswordState.Finished && m_bCanceledByUser == false)
+            if (helper.State == enumAmtRetrievePasswordState.finished && m_bCanceledByUser == false)
             {
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Debug, c_strLogCategory, "Retrieve password finished: {0}", helper.State.ToString());
 
@@ -308,7 +308,7 @@ namespace iSBNetworkHealthUtility
                 return;
             }
 
-            if (eAmtRetrievePasswordError == enumAmtRetrievePasswordError.Ok)
+            if (eAmtRetrievePasswordError == enumAmtRetrievePasswordError.ok)
             {
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Error, c_strLogCategory, "RetrievePassowrdFinishedOnUIThreadProc -- {0}", "Successful");
 

@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
 using MelsaVex.Helper;
+using Constant = MelsaVex.Helper.Constant;
+using Utility = MelsaVex.Helper.Utility;
 using iSBNetworkHealthUtility.Properties;
 using ISBNetworkHealthUtility.DataCache;
 
@@ -82,7 +84,7 @@ namespace iSBNetworkHealthUtility
                     m_eUsageID = value;
 
                     //Trigger the property changed event
-                    this.OnPropertyChanged("UsageID");
+                    this.OnPropertyChanged("UsageIDProperty");
                 }
             }
         }
@@ -128,7 +130,7 @@ namespace iSBNetworkHealthUtility
                     m_strFriendlyName = value;
 
                     //Trigger the property changed event
-                    this.OnPropertyChanged("FiendlyName");
+                    this.OnPropertyChanged("FiendlyNameProperty");
                 }
             }
         }
@@ -151,7 +153,7 @@ namespace iSBNetworkHealthUtility
                     m_strIPAddress = value;
 
                     //Trigger the property changed event
-                    this.OnPropertyChanged("IPAddress");
+                    this.OnPropertyChanged("IPAddressProperty");
                 }
             }
         }
@@ -174,7 +176,7 @@ namespace iSBNetworkHealthUtility
                     m_strSystemID = value;
 
                     //Trigger the property changed event
-                    this.OnPropertyChanged("SystemID");
+                    this.OnPropertyChanged("SystemIDProperty");
                 }
             }
         }
@@ -197,7 +199,7 @@ namespace iSBNetworkHealthUtility
                     m_strToolTip = value;
 
                     //Trigger the property changed event
-                    this.OnPropertyChanged("ToolTip");
+                    this.OnPropertyChanged("ToolTipProperty");
                 }
             }
         }

@@ -7,7 +7,7 @@ namespace iSBNetworkHealthUtility
      /// A Button with two extra bindable flags for styles and triggers. IsAvailable defaults to
      /// true and IsChecked to false.
      /// </summary>
-     public class HVButton : Button
+     public partial class HVButton : Button
     {
         public static readonly DependencyProperty IsAvailableProperty = DependencyProperty.Register("IsAvailable", typeof(bool),typeof(HVButton), new PropertyMetadata(true));
 
@@ -17,6 +17,7 @@ namespace iSBNetworkHealthUtility
 
         public HVButton()
 		{
+		    InitializeComponent();
 		}
 
 

@@ -1,6 +1,3 @@
-using iSBNetworkHealthUtility.Helper;
-using iSBNetworkHealthUtility.UI;
-using IntelUSBProvider;
 using iSBNetworkHealthUtility.Properties;
 using System;
 using System.Linq;
@@ -13,9 +10,7 @@ using System.Windows.Threading;
 using System.Security.Principal;
 using MelsaVex.Helper.Logger;
 using iSBNetworkHealthUtility;
-using PowerUsageProvider;
 using System.Runtime.InteropServices.ComTypes;
-using iSBNetworkHealthUtility.ISMAdapters;
 namespace iSBNetworkHealthUtility
 {
     public partial class WindowHidden : Window

@@ -3,16 +3,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using ISBNetworkHealthUtility.ServiceProvided;
 using System.Configuration;
-using AddCreds;
 using System.Windows.Forms;
 using ISBNetworkHealthUtility.Configuration;
 using MelsaVex.Provider.ConfigProvider;
 using MelsaVex.Helper.DataObject;
 using MelsaVex.Helper.Constant;
-using ISBNetworkHealthUtility.Wrapper;
-using ISBNetworkHealthUtility.Wrapper.Protected;
 using System.ServiceProcess;
 
 namespace iSBNetworkHealthUtility

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 using MelsaVex.Helper.Utility;
-using CommonUIComponents;
 using System.Windows.Threading;
 using iSBNetworkHealthUtility.Properties;
 

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ISBNetworkHealthUtility;
-using iSBNetworkHealthUtility.Helper;
 using System.Collections.ObjectModel;
 using System.IO;
 using ISBNetworkHealthUtility.SettingManager;
@@ -93,7 +92,7 @@ namespace iSBNetworkHealthUtility
                 // from a previously loaded file must not carry over when the new file lacks them.
                 RestoreConfigSelectionPanel();
 
-                // The data source is the shared instance declared in the Grid resources. Every
+                // The data source is the shared instance declared in the application resources. Every
                 // binding on the page reads from this same object.
                 ImportConfigurationsDataSource ds = FindResource("ImportConfigurationsDS") as ImportConfigurationsDataSource;
                 ds.FullPathFilenameProperty = ofDlg.FileName;
@@ -693,7 +692,7 @@ namespace iSBNetworkHealthUtility
                             // The file stores the user mode as the decimal text of the enum value,
                             // so it is compared as a string. A mode matching neither value shows
                             // no details.
-                            if (userMode == ((int)HVPUserMode.EveryUser).ToString())
+                            if (userMode == ((int)HVPUserMode.AdvanceMode).ToString())
                             {
                                 string strCurrentLogonUserName = MelsaVex.Helper.Utility.ISBNHUUtility.GetCurrentLogonUserName();
                                 if (CommonUtility.IsFullInstallMode())
@@ -708,7 +707,7 @@ namespace iSBNetworkHealthUtility
                                 }                                
                                 SwitchDetailInfoPanel(CurrentUserPrivilegeDetailInfoPanel);
                             }
-                            else if (userMode == ((int)HVPUserMode.CurrentUser).ToString())
+                            else if (userMode == ((int)HVPUserMode.StandardMode).ToString())
                             {
                                 string strCurrentLogonUserName = MelsaVex.Helper.Utility.ISBNHUUtility.GetCurrentLogonUserName();
                                 string strIsMyComputerChecked = (string)privilegeSetting[UserPrivilegeSubkey.IsMyComputerChecked];

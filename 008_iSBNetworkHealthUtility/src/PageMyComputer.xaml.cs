@@ -19,6 +19,7 @@ using ISBNetworkHealthUtility.Configuration;
 using MelsaVex.Provider.ConfigProvider;
 using MelsaVex.Provider.ActivationHelper;
 using MelsaVex.Provider.QueryProvider.SystemHealthWMI;
+using ProviderStatus = MelsaVex.Provider.ConfigProvider.ProviderStatus;
 using ISBNetworkHealthUtility.Compliance;
 using ManageabilityStack;
 
@@ -1979,7 +1980,7 @@ namespace iSBNetworkHealthUtility
 
                 switch (m_eToLaunchAmtToolResult)
                 {
-                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.YesLaunchAndCantChooseNotLaunch:
+                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.inProvisioning:
                         MyAmtSetupUsage.Visibility = Visibility.Visible;
                         MyAmtSetupButton.IsEnabled = false;
                         MyAmtSetupButton.Visibility = Visibility.Visible;
@@ -2007,7 +2008,7 @@ namespace iSBNetworkHealthUtility
                             StopCheckAMTSetupThread();
                         }
                         break;
-                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.YesLaunch:
+                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.launch:
                         MyAmtSetupUsage.Visibility = Visibility.Visible;
                         MyAmtSetupButton.Visibility = Visibility.Visible;
                         MyAmtSetupTroubleshooting.Visibility = Visibility.Hidden;
@@ -2059,8 +2060,8 @@ namespace iSBNetworkHealthUtility
                             }
                         }
                         break;
-                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.YesOrNo:
-                        if (m_eToLaunchAmtToolErrorCode == AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.amtGeneralProvisionOk)
+                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.notSure:
+                        if (m_eToLaunchAmtToolErrorCode == AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.generalProvisionOk)
                         {
                             MyAmtSetupUsage.Visibility = Visibility.Visible;
                             MyAmtSetupButton.IsEnabled = true;
@@ -2090,15 +2091,14 @@ namespace iSBNetworkHealthUtility
                             MyAmtSetupDes.Text = iSBNetworkHealthUtility.Properties.Resources.String_MC_AmtSetup_Des_Manageability;
                         }
                         break;
-                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.No:
+                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.noLaunch:
                         {
                             switch (m_eToLaunchAmtToolErrorCode)
                             {
                                 // These codes leave the grid exactly as the last update set it.
                                 case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.amtInfoNoAvailable:
-                                case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.amtProvisionNotAllowed:
                                     break;
-                                case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.amtAlreadyProvisioned:
+                                case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.provisionedByItd:
                                     MyAmtSetupUsage.Visibility = Visibility.Visible;
                                     MyAmtSetupButton.IsEnabled = false;
                                     MyAmtSetupButton.Visibility = Visibility.Visible;
@@ -2120,7 +2120,7 @@ namespace iSBNetworkHealthUtility
                                 case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.noAmtDriver:
                                     MyAmtSetupUsage.Visibility = Visibility.Collapsed;
                                     break;
-                                case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.amtBelowB43:
+                                case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.B43BeforeUpgrade:
                                     MyAmtSetupUsage.Visibility = Visibility.Visible;
                                     MyAmtSetupButton.IsEnabled = false;
                                     MyAmtSetupButton.Visibility = Visibility.Visible;
@@ -2217,8 +2217,8 @@ namespace iSBNetworkHealthUtility
         }
         private void CheckAMTProvisionPreConditionsThreadProc()
         {
-            AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode eToLaunchAmtToolErrorCode = AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.none;
-            AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult eToLaunchAmtToolResult = AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.YesLaunch;
+            AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode eToLaunchAmtToolErrorCode = AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.ok;
+            AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult eToLaunchAmtToolResult = AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.launch;
             // The first wait uses 0 ms; combined with the signalled event, the first check runs at
             // once.
             int timeout = 0;
@@ -2247,7 +2247,7 @@ namespace iSBNetworkHealthUtility
 
                         switch (eToLaunchAmtToolResult)
                         {
-                            case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.YesLaunch:
+                            case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.launch:
                                 strAmtVerion = AmtProvHelper.AmtGeneralHelper.GetAmtVersion();
                                 if (string.IsNullOrEmpty(strAmtVerion))
                                 {
@@ -2271,10 +2271,10 @@ namespace iSBNetworkHealthUtility
                                 break;
                             // A plain No, an outright launch, or a general-provision-OK result
                             // ends the checker for good.
-                            case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.No:
+                            case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.noLaunch:
                                 m_bCheckAMTProvisionPreConditions = false;
                                 break;
-                            case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.YesOrNo:
+                            case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.notSure:
                                 switch (eToLaunchAmtToolErrorCode)
                                 {
                                     case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.amtInfoNoAvailable:
@@ -2291,8 +2291,7 @@ namespace iSBNetworkHealthUtility
                                             m_nCheckAMTProvisionPreConditionsShortInterval = m_nCheckAMTProvisionPreConditionsShortInterval + m_nCheckAMTProvisionPreConditionsShortInterval;
                                         }
                                         break;
-                                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.amtProvisionNotAllowed:
-                                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.amtGeneralProvisionOk:
+                                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.generalProvisionOk:
                                         m_bCheckAMTProvisionPreConditions = false;
                                         break;
                                     default:
@@ -2301,7 +2300,7 @@ namespace iSBNetworkHealthUtility
                                         break;
                                 }
                                 break;
-                            case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.YesLaunchAndCantChooseNotLaunch:
+                            case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult.inProvisioning:
                                 m_bCheckAMTProvisionPreConditions = false;
                                 break;
                             default:

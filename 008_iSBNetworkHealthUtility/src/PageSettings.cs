@@ -1112,7 +1112,7 @@ namespace iSBNetworkHealthUtility
 
             if (m_bUserPrivilegeChanged == true)
             {
-                m_SettingHelper.UserMode = HVPUserMode.ePowerUserMode;
+                m_SettingHelper.UserMode = HVPUserMode.StandardMode;
                 // The owner is stored in lower case.
                 m_SettingHelper.SB_Owner = (m_SettingsDataSource.UserNameProperty.ToLower());
                 m_SettingHelper.IsMyComputerChecked = m_SettingsDataSource.NonAdminMyComputerPrivilegeProperty;

@@ -368,7 +368,7 @@ namespace iSBNetworkHealthUtility
                                 default:
                                     string strUSBResult = string.Empty;
                                     if (m_InventoryQueryEngine.QueryDataField(strSystemID, Constant.InventoryTypeConstant.VPRO, Constant.DataFieldConstant.USBBlocking.ToString(), ref strUSBResult)
-                                        == InventoryQueryResult.Succeed)
+                                        == InventoryQueryResult.Success)
                                     {
                                         DataObject.ComplianceBaseObject CBO = DataObject.ComplianceBaseObject.Deserialize(strUSBResult);
                                         if (null != CBO)
@@ -556,7 +556,7 @@ namespace iSBNetworkHealthUtility
                 {
                     string strResult = string.Empty;
                     if (m_InventoryQueryEngine.QueryDataField(strSystemID, Constant.InventoryTypeConstant.VPRO, Constant.DataFieldConstant.Backup, ref strResult)
-                        == InventoryQueryResult.Succeed)
+                        == InventoryQueryResult.Success)
                     {
                         DataObject.BackupComplianceObject backupCO = DataObject.ComplianceBaseObject.Deserialize(typeof(DataObject.BackupComplianceObject), strResult) as DataObject.BackupComplianceObject;
                         if (null != backupCO)
@@ -575,7 +575,7 @@ namespace iSBNetworkHealthUtility
                             {
                                 string strMSBackup = string.Empty;
                                 if (m_InventoryQueryEngine.QueryDataField(strSystemID, Constant.InventoryTypeConstant.MSBackup, Constant.DataFieldConstant.MSBackup, ref strMSBackup)
-                                    == InventoryQueryResult.Succeed)
+                                    == InventoryQueryResult.Success)
                                 {
                                     Backup.SystemBackupInfo si = Backup.SystemBackupInfo.Deserialize(strMSBackup);
                                     if (null != si)
@@ -701,7 +701,7 @@ namespace iSBNetworkHealthUtility
 
                                 string strPowerUsageResult = string.Empty;
                                 if (m_InventoryQueryEngine.QueryDataField(strSystemID, Constant.InventoryTypeConstant.VPRO, Constant.DataFieldConstant.PowerUsage.ToString(), ref strPowerUsageResult)
-                                    == InventoryQueryResult.Succeed)
+                                    == InventoryQueryResult.Success)
                                 {
                                     DataObject.ComplianceBaseObject CBO = DataObject.ComplianceBaseObject.Deserialize(strPowerUsageResult);
                                     if (null != CBO)
@@ -741,7 +741,7 @@ namespace iSBNetworkHealthUtility
                                                         // The working days and hours are updated only when
                                                         // the office hours can be read. Otherwise the texts
                                                         // from the previous refresh stay.
-                                                        if (CommonUtility.GetOfficeHour(powerCO.powerUsageConfig.bhDef, out d1, out d2, out t1, out t2))
+                                                        if (CommonUtility.GetOfficeHour(powerCO.powerUsageConfig.bhDef, ref d1, ref d2, ref t1, ref t2))
                                                         {
                                                             m_SystemDetailsDataSource.PowerStatisticsDSProperty.WorkingDaysDescriptionProperty = string.Format(iSBNetworkHealthUtility.Properties.Resources.String_SD_Power_WorkingDays, CultureInfo.CurrentUICulture.DateTimeFormat.GetDayName(d1), CultureInfo.CurrentUICulture.DateTimeFormat.GetDayName(d2));
                                                             m_SystemDetailsDataSource.PowerStatisticsDSProperty.WorkingHoursDescriptionProperty = string.Format(iSBNetworkHealthUtility.Properties.Resources.String_SD_Power_WorkingHours, t1, t2);
@@ -787,7 +787,7 @@ namespace iSBNetworkHealthUtility
                                                                     {
                                                                         if (strParam.StartsWith("ID:"))
                                                                         {
-                                                                            alParam.Add(MessageUtility.GetMessageParamByID(strParam.Substring(2)));
+                                                                            alParam.Add(MessageUtility.GetMessageParamByID(strParam.Substring(3)));
                                                                         }
                                                                         else
                                                                         {
@@ -965,7 +965,7 @@ namespace iSBNetworkHealthUtility
                         bool bCheckAntiSpyware = false;
 
                         ComplianceRuleEngine ruleEngine = ComplianceRuleEngine.GetEngine();
-                        ruleEngine.GetSecurityRule(out bCheckAutoUpdates, out bCheckFirewall, out bCheckAntiVirus, out bCheckAntiSpyware);
+                        ruleEngine.GetSecurityRule(ref bCheckAutoUpdates, ref bCheckFirewall, ref bCheckAntiVirus, ref bCheckAntiSpyware);
 
                         bool bAmtNeedbePresent = 
                             Constant.PlatformSKU.IsUsageAvailable(m_nSku, Constant.ITDUsage.SecurityMonitor) ==
@@ -985,7 +985,7 @@ namespace iSBNetworkHealthUtility
                         {
                             string strSoftwareHealthResult = string.Empty;
                             if (m_InventoryQueryEngine.QueryDataField(strSystemID, Constant.InventoryTypeConstant.VPRO, Constant.DataFieldConstant.SecurityAppMonitor, ref strSoftwareHealthResult)
-                                == InventoryQueryResult.Succeed)
+                                == InventoryQueryResult.Success)
                             {
                                 DataObject.ComplianceBaseObject CBO = DataObject.ComplianceBaseObject.Deserialize(strSoftwareHealthResult);
                                 if (null != CBO)
@@ -1069,7 +1069,7 @@ namespace iSBNetworkHealthUtility
                         ArrayList wmiFirewallStatus = new ArrayList();
                         Hashtable results = new Hashtable();
                         if (m_InventoryQueryEngine.QueryInventoryType(strSystemID, Constant.InventoryTypeConstant.SecurityCenter, ref results)
-                            == InventoryQueryResult.Succeed)
+                            == InventoryQueryResult.Success)
                         {
                             foreach (string key in results.Keys)
                             {
@@ -2142,7 +2142,7 @@ namespace iSBNetworkHealthUtility
 
                             Hashtable eventLogHT = new Hashtable();
                             if (m_InventoryQueryEngine.QueryInventoryType(strSystemID, Constant.InventoryTypeConstant.AMTEventLog, ref eventLogHT)
-                                   == InventoryQueryResult.Succeed && eventLogHT.Contains(Constant.DataFieldConstant.AMT_WatchDog_Log))
+                                   == InventoryQueryResult.Success && eventLogHT.Contains(Constant.DataFieldConstant.AMT_WatchDog_Log))
                             {
                                 DataObject.ComplianceBaseObject CBO = DataObject.ComplianceBaseObject.Deserialize((string)eventLogHT[Constant.DataFieldConstant.AMT_WatchDog_Log]);
                                  if (null != CBO)
@@ -2185,7 +2185,7 @@ namespace iSBNetworkHealthUtility
                                                                 {
                                                                     if (strParam.StartsWith("ID:"))
                                                                     {
-                                                                        alParam.Add(MessageUtility.GetMessageParamByID(strParam.Substring(2)));
+                                                                        alParam.Add(MessageUtility.GetMessageParamByID(strParam.Substring(3)));
                                                                     }
                                                                     else
                                                                     {
@@ -2279,7 +2279,7 @@ namespace iSBNetworkHealthUtility
                                                         {
                                                             if (strParam.StartsWith("ID:"))
                                                             {
-                                                                alParam.Add(MessageUtility.GetMessageParamByID(strParam.Substring(2)));
+                                                                alParam.Add(MessageUtility.GetMessageParamByID(strParam.Substring(3)));
                                                             }
                                                             else
                                                             {
@@ -2322,7 +2322,7 @@ namespace iSBNetworkHealthUtility
                                                         {
                                                             if (strParam.StartsWith("ID:"))
                                                             {
-                                                                alParam.Add(MessageUtility.GetMessageParamByID(strParam.Substring(2)));
+                                                                alParam.Add(MessageUtility.GetMessageParamByID(strParam.Substring(3)));
                                                             }
                                                             else
                                                             {
@@ -2410,7 +2410,7 @@ namespace iSBNetworkHealthUtility
 
                 Hashtable results = new Hashtable();
                 if (m_InventoryQueryEngine.QueryInventoryType(strSystemID, Constant.InventoryTypeConstant.HWAsset, ref results)
-                    == InventoryQueryResult.Succeed)
+                    == InventoryQueryResult.Success)
                 {
                     string strManufacturer = string.Empty;
                     string strProduct = string.Empty;
@@ -2436,7 +2436,7 @@ namespace iSBNetworkHealthUtility
 
                 results.Clear();
                 if (m_InventoryQueryEngine.QueryInventoryType(strSystemID, Constant.InventoryTypeConstant.SWAsset, ref results)
-                    == InventoryQueryResult.Succeed)
+                    == InventoryQueryResult.Success)
                 {
                     string strOSCaption = string.Empty;
                     string strOSMajorVer = string.Empty;
@@ -2469,7 +2469,7 @@ namespace iSBNetworkHealthUtility
 
                 results.Clear();
                 if (m_InventoryQueryEngine.QueryInventoryType(strSystemID, Constant.InventoryTypeConstant.AMTHardwareAsset, ref results)
-                    == InventoryQueryResult.Succeed)
+                    == InventoryQueryResult.Success)
                 {
                     string strPtManufacturer = string.Empty;
                     string strPtProduct = string.Empty;
@@ -2907,7 +2907,7 @@ namespace iSBNetworkHealthUtility
                 HDUtilizationDetailsPanel.Visibility = Visibility.Visible;
 
                 Hashtable hashTable = new Hashtable();
-                if (m_InventoryQueryEngine.QueryInventoryType(strSystemID, Constant.InventoryTypeConstant.HDUsage, ref hashTable) == InventoryQueryResult.Succeed)
+                if (m_InventoryQueryEngine.QueryInventoryType(strSystemID, Constant.InventoryTypeConstant.HDUsage, ref hashTable) == InventoryQueryResult.Success)
                 {
                     foreach (string key in hashTable.Keys)
                     {

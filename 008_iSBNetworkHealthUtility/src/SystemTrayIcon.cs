@@ -14,7 +14,6 @@ using Application = System.Windows.Application;
 using ISBNetworkHealthUtility;
 using MelsaVex.Helper.Constant;
 using MelsaVex.Helper.DataObject;
-using MelsaVex.Helper.Processor;
 using MelsaVex.Helper.Setting;
 using MelsaVex.Helper.Utility;
 using MelsaVex.Provider.Event;
@@ -22,9 +21,7 @@ using MelsaVex.Provider.ActivationHelper;
 using MelsaVex.Helper.Event;
 using ISBNetworkHealthUtility.Filter;
 using MelsaVex.Provider.ConfigProvider;
-using MelsaVex.Helper.Storage;
 using MelsaVex.Helper.Logger;
-using MelsaVex.Provider.AMHI;
 
 using FenriTro; // for HVCrypto
 
@@ -1346,7 +1343,7 @@ namespace iSBNetworkHealthUtility
                              }
                              else
                              {
-                                 ShowMainWindowFromHiddenMode();
+                                 ShowMainWindow(null, null);
                                  WindowMain mainWindow = WindowMain.GetMainWindow();
                                  if ((mainWindow != null) && (mainWindow.IsMyComputerEnabled()))
                                  {

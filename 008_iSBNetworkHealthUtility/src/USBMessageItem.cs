@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using MelsaVex.Helper;
+using Constant = MelsaVex.Helper.Constant;
 
 namespace iSBNetworkHealthUtility
 {

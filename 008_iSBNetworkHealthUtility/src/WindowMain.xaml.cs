@@ -163,6 +163,11 @@ namespace iSBNetworkHealthUtility
             // nothing.
             UpdateISVReferenceBanner("INI\\");
 
+            frameMyNetwork.Navigate(new PageMyNetwork());
+            frameMyComputer.Navigate(new PageMyComputer());
+            frameSettings.Navigate(new PageSettings());
+            frameSystemDetails.Navigate(new SystemDetails());
+
             StateChanged += WindowMain_StateChanged;
             Closing += WindowMain_Closing;
             Microsoft.Win32.SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;

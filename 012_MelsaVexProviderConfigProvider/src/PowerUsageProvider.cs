@@ -11,7 +11,6 @@ using MelsaVex.Helper.Common;
 using MelsaVex.Helper.DataObject;
 using MelsaVex.Helper.Setting;
 using MelsaVex.Helper.Logger;
-using BelteTix.ConfigProvider;
 using BelteTix.QueryProvider;
 
 
@@ -34,7 +33,7 @@ namespace MelsaVex.Provider.ConfigProvider
         private static string SERVICE_NAME_INTELITDIRECTOR = "ITDirectorService";
 
         public PowerUsageProvider()
-            : base(ISBNHUProviderType.POWER_USAGE_PROVIDER)
+            : base(ISBNHUProviderType.PowerUsage)
         {
             // Sets the timezone baseline that UpdateTimezone later compares against.
             TimeZoneHelper.InitTimezoneInfo();
@@ -60,7 +59,7 @@ namespace MelsaVex.Provider.ConfigProvider
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
             String path = asm.Location;
             // The log files sit in the directory of the executing assembly.
-            int index = path.LastIndexOf("\\");
+            int index = path.LastIndexOfAny(new char[] { '\\', '/' });
             {
                 if (index != -1)
                 {

@@ -32,13 +32,13 @@ namespace MelsaVex.Provider.ConfigProvider
             {
                 System.Reflection.Assembly execAssembly = System.Reflection.Assembly.GetExecutingAssembly();
                 string fileName = execAssembly.Location;
-                int lastIndex = fileName.LastIndexOf("\\", StringComparison.OrdinalIgnoreCase);
+                int lastIndex = fileName.LastIndexOfAny(new char[] { '\\', '/' });
                 if (lastIndex != -1)
                 {
                     fileName = fileName.Substring(0, lastIndex);
                 }
                 // The history file sits beside the executing assembly; if the path has no
-                // backslash, the full location is used as the folder.
+                // separator, the full location is used as the folder.
                 _logFileName = fileName + "\\SatLog.xml";
                 // Load   
                 if (File.Exists(_logFileName))

@@ -6,10 +6,8 @@ using MelsaVex.Provider.ActivationHelper;
 using MelsaVex.Provider.DataType;
 using MelsaVex.Provider.Event;
 using MelsaVex.Helper.Logger;
-using MelsaVex.Helper.SPInfoComponent;
 using MelsaVex.Helper.DataObject;
 using MelsaVex.Helper.Event;
-using MelsaVex.Helper.Auth;
 using MelsaVex.Helper.Constant;
 using MelsaVex.Helper.Utility;
 using System.Runtime.Remoting;
@@ -47,11 +45,11 @@ namespace MelsaVex.Provider.ConfigProvider
     private static ProviderStatus _lastStatus;
 
     public SecurityAppMonitorProvider()
-        : base( ISBNHUProviderType.ProviderSecurityAppMonitor )
+        : base( ISBNHUProviderType.SecurityAppMonitor )
     {
       _userName = String.Empty;
       _password = String.Empty;
-      _lastStatus = ProviderStatus.NotStart;
+      _lastStatus = ProviderStatus.SUCCESS;
     }
 
     public override bool IsProviderAvailable()
@@ -93,7 +91,7 @@ namespace MelsaVex.Provider.ConfigProvider
         ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Error, "SecurityAppMonitorProvider:Initialize failed",
             "{0}", ex.Message);
         bResult = false;
-        _lastStatus = ProviderStatus.NoAccess;
+        _lastStatus = ProviderStatus.SECURITY_ISSUE_ERROR;
         _heartbeatThread = null;
       }
       return bResult;
@@ -103,6 +101,7 @@ namespace MelsaVex.Provider.ConfigProvider
 
     public override void Uninitialize()
     {
+      Cleanup();
     }
 
     private void Cleanup()
@@ -137,21 +136,21 @@ namespace MelsaVex.Provider.ConfigProvider
 
       switch( etype )
       {
-        case SystemEventType.PowerSuspend:
+        case SystemEventType.Suspend:
           UnregisterAgent( itdServiceGuid );
           UnregisterAgent( firewallGuid );
           UnregisterAgent( antivirusGuid );
           UnregisterAgent( antispywareGuid );
           _initialWatchdog=false;
           break;
-        case SystemEventType.PowerResumeSuspend:
+        case SystemEventType.Resume:
           UnregisterAgent( itdServiceGuid );
           UnregisterAgent( firewallGuid );
           UnregisterAgent( antivirusGuid );
           UnregisterAgent( antispywareGuid );
           InitialWatchdog();
           break;
-        case SystemEventType.PowerShutdown:
+        case SystemEventType.Shutdown:
           UnregisterAgent( itdServiceGuid );
           UnregisterAgent( firewallGuid );
           UnregisterAgent( antivirusGuid );
@@ -738,7 +737,7 @@ namespace MelsaVex.Provider.ConfigProvider
       {
         if (_docProfile == null)
         {
-          _lastStatus = ProviderStatus.InvalidProfile;
+          _lastStatus = ProviderStatus.INVALID_XML_FILE;
         }
         XmlNode root = _docProfile.DocumentElement;
         StringBuilder sb = new StringBuilder ();
@@ -802,7 +801,7 @@ namespace MelsaVex.Provider.ConfigProvider
       }
       catch (Exception ex)
       {
-        _lastStatus = ProviderStatus.InvalidProfile;
+        _lastStatus = ProviderStatus.INVALID_XML_FILE;
         if (LogAlert.Unhandled(ex))
         {
           throw;
@@ -882,7 +881,7 @@ namespace MelsaVex.Provider.ConfigProvider
         SecurityAppMonitorProvider self = (SecurityAppMonitorProvider)value;
         if (self._securityAppData == null)
         {
-          self._securityAppData.validId = (int)ProviderStatus.NoAccess;
+          self._securityAppData.validId = (int)ProviderStatus.SECURITY_ISSUE_ERROR;
           return;
         }
         SecurityAppMonitorConfigDataObject securityData = self._securityAppData;
@@ -1230,12 +1229,12 @@ namespace MelsaVex.Provider.ConfigProvider
 
     private static XmlDocument LoadXml()
     {
-      _lastStatus = ProviderStatus.NotStart;
+      _lastStatus = ProviderStatus.SUCCESS;
       XmlDocument doc = new XmlDocument();
       doc.XmlResolver = null;
       Assembly assembly = Assembly.GetExecutingAssembly();
       string fileName = assembly.Location;
-      int index = fileName.LastIndexOf("\\", StringComparison.OrdinalIgnoreCase);
+      int index = fileName.LastIndexOfAny(new char[] { '\\', '/' });
       if (index != -1)
       {
         fileName = fileName.Substring(0, index);
@@ -1249,7 +1248,7 @@ namespace MelsaVex.Provider.ConfigProvider
       bool valid = CheckXmlFile(fileName);
       if (!valid)
       {
-        _lastStatus = ProviderStatus.InvalidProfile;
+        _lastStatus = ProviderStatus.INVALID_XML_FILE;
         ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Error, "SecurityAppMonitorProvider:CheckXmlFile invalid XML file", "{0}", valid);
         doc = null;
       }

@@ -6,6 +6,7 @@ using Microsoft.Win32;
 
 using BelteTix.QueryProvider;
 using MelsaVex.Provider.DataType;
+using MelsaVex.Provider.ConfigProvider;
 using MelsaVex.Provider.QueryProvider.SystemHealthWMI;
 using MelsaVex.Provider.QueryProvider.SysRegistry;
 using MelsaVex.Helper.Constant;
@@ -45,7 +46,7 @@ namespace MelsaVex.Provider.QueryProvider
         /// IsProviderAvailable approves them.
         /// </summary>
         public WMIQueryProvider()
-            : base(ISBNHUQueryProviderType.LocalAuditingTools)
+            : base(ISBNHUQueryProviderType.WMI)
         {
         }
 
@@ -704,9 +705,9 @@ namespace MelsaVex.Provider.QueryProvider
                 {
                     dataValue = info.Details;
                 }
-                else if (dataField == DataFieldConstant.PercentFreeSpace)
+                else if (dataField == DataFieldConstant.FreeMegabytes)
                 {
-                    dataValue = info.PercentFreeSpace;
+                    dataValue = info.FreeMegabytes;
                 }
                 else
                 {

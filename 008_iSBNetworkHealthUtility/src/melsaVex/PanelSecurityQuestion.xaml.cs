@@ -1,10 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ISBNHUHelper;
 using System.Windows.Threading;
 
-namespace melsaVex
+namespace iSBNetworkHealthUtility
 {
     /// <summary>
     /// Interaction logic for PanelSecurityQuestion.xaml
@@ -20,7 +19,7 @@ namespace melsaVex
         public PanelSecurityQuestion()
         {
             InitializeComponent();
-            ThirdQestion.Text = melsaVex.Properties.Resources.String_RPP_3rdQestion; //set message once localized strings work in Initialize()
+            ThirdQestion.Text = iSBNetworkHealthUtility.Properties.Resources.String_RPP_3rdQestion; //set message once localized strings work in Initialize()
             this.Loaded += new RoutedEventHandler(PanelSecurityQuestion_Loaded);
         }
 

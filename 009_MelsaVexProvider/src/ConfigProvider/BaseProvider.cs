@@ -122,5 +122,9 @@ namespace MelsaVex.Provider.ConfigProvider
         public virtual void OnSystemEvent(SystemEventType etype)
         {
         }
+
+        public virtual void Notify()
+        {
+        }
     }
 }

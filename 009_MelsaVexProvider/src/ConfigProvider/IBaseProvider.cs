@@ -74,6 +74,11 @@ namespace MelsaVex.Provider.ConfigProvider
         /// </summary>
         void OnSystemEvent(SystemEventType etype);
 
+        /// <summary>
+        /// Told by the service that the provider's configuration changed
+        /// </summary>
+        void Notify();
+
     }
 
     /// <summary>
@@ -85,18 +90,29 @@ namespace MelsaVex.Provider.ConfigProvider
         /// Zero means success, matching SetConfiguration, which returns 0 on success.
         /// </summary>
         SUCCESS = 0,
+        Success = SUCCESS,
+        PROVIDER_SUCCESS = SUCCESS,
         INTERNAL_ERROR,
         LIB_ERROR,
         COMMUNICATION_ERROR,
         INVALID_ARGUMENT,
         INVALID_COM_CONTEXT,
+        PROVIDER_INVALID_SCOPE = INVALID_COM_CONTEXT,
         ANALYSIS_ERROR,
         SECURITY_ISSUE_ERROR,
         INVALID_STATE,
         CONFIG_ONLY,
         ALREADY_MONITORING,
         DETECTUSBINSTALL,
-        INVALID_XML_FILE
+        /// <summary>
+        /// A USB device of a class the new policy blocks is plugged in.
+        /// </summary>
+        CsApiBusy = DETECTUSBINSTALL,
+        INVALID_XML_FILE,
+        /// <summary>
+        /// The USB blocking driver refused to write the policy.
+        /// </summary>
+        sche_mask_in_use
     }
 
     /// <summary>

@@ -10,7 +10,6 @@ using MelsaVex.Helper.Utility;
 using MelsaVex.Provider.DataType;
 using BelteTix.QueryProvider;
 using MelsaVex.Provider.Event;
-using MelsaVex.Provider.DataObject;
 
 namespace MelsaVex.Provider.ConfigProvider
 {
@@ -95,9 +94,9 @@ namespace MelsaVex.Provider.ConfigProvider
                 //Filt the Log by Time
                 XmlNodeList LogNodes = EventObj.DocumentElement.GetElementsByTagName("Alert");
                 int index = 0;
-                // The loop stops while one node is left, so the last Alert is never checked; with
-                // no Alert elements the indexer returns null and the call ends in the catch.
-                while (LogNodes[index].NextSibling != null)
+                // The list is live: a removed Alert drops out of it, so the index only moves past
+                // kept ones.
+                while (index < LogNodes.Count)
                 {
                     string s = LogNodes[index].OuterXml;
                     // Takes the Time text from the serialized element by position: 13 skips past

@@ -1,6 +1,4 @@
-using MelsaVex.Helper.DataType;
 using MelsaVex.Helper.Constant;
-using MelsaVex.Helper.Exception;
 using MelsaVex.Helper.Utility;
 using MelsaVex.Helper.DataObject;
 using MelsaVex.Helper.Logger;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using MelsaVex.Helper.Logger;
 using MelsaVex.Helper.Constant;
-using MelsaVex.Helper.DataType;
 using MelsaVex.Provider.QueryProvider;
 using MelsaVex.Helper.DataObject;
 

@@ -1,5 +1,4 @@
 using System;
-using MelsaVex.Helper.Exception;
 using System.Reflection;
 using MelsaVex.Helper.Logger;
 using MelsaVex.Provider.DataType;
@@ -20,7 +19,7 @@ namespace MelsaVex.Provider.Management
             // Throws if this assembly has no module named BelteTix.dll; nothing here catches that.
             string location = assem.GetModule("BelteTix.dll").FullyQualifiedName;
 
-            int pathindex = location.LastIndexOf("\\");
+            int pathindex = location.LastIndexOfAny(new char[] { '\\', '/' });
             if (pathindex != -1)
             {
                 location = location.Substring(0, pathindex);
@@ -77,7 +76,7 @@ namespace MelsaVex.Provider.Management
             Assembly assem = Assembly.GetExecutingAssembly();
             string location = assem.GetModule("BelteTix.dll").FullyQualifiedName;
 
-            int pathindex = location.LastIndexOf("\\");
+            int pathindex = location.LastIndexOfAny(new char[] { '\\', '/' });
             if (pathindex != -1)
             {
                 location = location.Substring(0, pathindex);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 
-using MelsaVex.Helper.Loader;
 using MelsaVex.Helper.Logger;
 using MelsaVex.Provider.DataType;
 using MelsaVex.Provider.ConfigProvider;

@@ -16,18 +16,29 @@ namespace MelsaVex.Provider.QueryProvider
         /// Success
         /// </summary>
         Success,
+        Succeed = Success,
+        QUERY_CMD_SUCCESS = Success,
         /// <summary>
         /// The expected client library is not available
         /// </summary>
         ClientNotAvailable,
+        QUERY_PROVIDER_NOT_AVAILABLE = ClientNotAvailable,
         /// <summary>
         /// The inventory type is not supported
         /// </summary>
         NotSupportInventory,
+        InventoryTypeNotSupport = NotSupportInventory,
+        QUERY_INVENTORY_TYPE_NOT_AVAILABLE = NotSupportInventory,
         /// <summary>
         /// The data fields is not supported
         /// </summary>
-        NotSupportField
+        NotSupportField,
+        DataFieldNotSupport = NotSupportField,
+        /// <summary>
+        /// The query was made and failed
+        /// </summary>
+        Failed,
+        QUERY_CMD_FAIL = Failed
     }
 
     /// <summary>

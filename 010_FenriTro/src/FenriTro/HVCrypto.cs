@@ -94,5 +94,44 @@ namespace FenriTro {
             
             return rslt;
         }
+
+        /// <summary>
+        /// Reads the credential saved by SaveProtectData from the file (a full path, or a bare name
+        /// beside the program) and decrypts it; the file name is the seed. False when the file is
+        /// missing or cannot be decrypted.
+        /// </summary>
+        public bool GetProtectData(ref string username, ref string password, string file) {
+            string path = GetProtectDataPath(file);
+            if (!System.IO.File.Exists(path)) {
+                return false;
+            }
+            try {
+                return UnProtectDataPW(ref username, ref password, System.IO.Path.GetFileName(path), System.IO.File.ReadAllText(path));
+            } catch (System.Exception) {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Encrypts the credential with the file name as seed and writes the blob to the file (a
+        /// full path, or a bare name beside the program). False when nothing was saved.
+        /// </summary>
+        public bool SaveProtectData(string username, string password, string file) {
+            string path = GetProtectDataPath(file);
+            string blob = string.Empty;
+            try {
+                if (ProtectDataPW(username, password, System.IO.Path.GetFileName(path), ref blob) == 0) {
+                    return false;
+                }
+                System.IO.File.WriteAllText(path, blob);
+                return true;
+            } catch (System.Exception) {
+                return false;
+            }
+        }
+
+        private static string GetProtectDataPath(string file) {
+            return System.IO.Path.IsPathRooted(file) ? file : System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, file);
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace MelsaVex.Service.Event
             ISBNHUProviderManager providerManager = ISBNHUProviderManager.GetManager();
             if (providerManager != null)
             {
-                provider = providerManager.GetProvider(ISBNHUProviderType.ISBNHU_SECURITY_APP_MONITOR_PROVIDER);
+                provider = providerManager.GetProvider(ISBNHUProviderType.SecurityAppMonitor);
             }
 
             return provider;

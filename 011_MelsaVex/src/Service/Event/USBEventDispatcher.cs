@@ -30,7 +30,7 @@ namespace MelsaVex.Service.Event
 			ISBNHUProviderManager providerManager = ISBNHUProviderManager.GetManager();
 			if(providerManager != null)
 			{
-                provider = providerManager.GetProvider(ISBNHUProviderType.ISBNHU_USB_PROVIDER);
+                provider = providerManager.GetProvider(ISBNHUProviderType.IntelUSB);
 			}
 
 			return provider;

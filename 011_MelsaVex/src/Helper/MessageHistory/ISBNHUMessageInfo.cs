@@ -1,0 +1,33 @@
+using System;
+using System.Collections;
+using System.Xml.Serialization;
+using MelsaVex.Helper.Constant;
+
+namespace MelsaVex.Helper.MessageHistory
+{
+    /// <summary>
+    /// Which usage a history message belongs to (messages are acknowledged per usage).
+    /// </summary>
+    public enum MessageType
+    {
+        USB,
+        PowerUsage,
+        SecurityApp
+    }
+
+    /// <summary>
+    /// One entry of a usage's message history. id is a number (as text) that identifies the
+    /// message for acknowledgement; messageInfoID names the message text, and the parameters fill
+    /// it in (a parameter "ID:x" names a parameter text).
+    /// </summary>
+    public class ISBNHUMessageInfo
+    {
+        public string id;
+        public DateTime datetime;
+        public enumEventSeverity eventSeverity;
+        public string messageInfoID;
+
+        [XmlArrayItem(typeof(string))]
+        public ArrayList messageInfoParameters = new ArrayList();
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using System.Threading;
+using AMTProvisionTool;
+using ManageabilityStack;
+using MelsaVex.Helper.Setting;
+using MelsaVex.Helper.Utility;
+using Xunit;
+
+namespace iSBNetworkHealthUtility.Tests.Wizard
+{
+    /// <summary>
+    /// The wizard's provisioning logic on the simulated AMT device: the factory's choice of the
+    /// wrapper and the phase-2 task list run end to end.
+    /// </summary>
+    [Collection("AmtDevice")]
+    public class WizardProvisionTests
+    {
+        private static AmtDevice NewDevice(string version, HeciMeInfo.ProvisioningStateEnum state, string chipset)
+        {
+            AmtDevice d = AmtDevice.Reset();
+            d.Present = d.Enabled = d.DriverInstalled = true;
+            d.Version = version;
+            d.Chipset = chipset;
+            d.ProvisioningState = state;
+            AmtProvisionWrapper.AmtInfo = null;
+            return d;
+        }
+
+        [Theory]
+        [InlineData("QM57", AmtType.amtCalpella)]
+        [InlineData("Q57", AmtType.amtPiketon)]
+        public void FactoryPicksTheWrapperOfThePlatform(string chipset, AmtType expected)
+        {
+            NewDevice("6.0", HeciMeInfo.ProvisioningStateEnum.NotProvisioned, chipset);
+
+            AmtProvisionWrapper wrapper = AmtProvisionWrapper.Init(APWrapperFactory.APWrapperType.normal);
+
+            Assert.Equal(expected, wrapper.AMTType);
+            Assert.Same(wrapper, AmtProvisionWrapper.GetWrapper());
+        }
+
+        [Fact]
+        public void PhaseTwoTaskListProvisionsTheDevice()
+        {
+            const string mebx = "Ne3w!Pass";
+            AmtDevice d = NewDevice("5.0", HeciMeInfo.ProvisioningStateEnum.PreProvisioned, "Q45");
+            d.AdminPassword = mebx; // what Setup.bin set in phase 1
+            ReflectorSeekerWrapper.SetRegisteredReflector("127.0.0.1", 16992, true);
+            new APSettings().AmtIp = "127.0.0.1"; // AMT's address on a static wired NIC
+            CommonDef.AmtWiredNicSettings.Refresh();
+
+            AmtProvisionWrapper wrapper = AmtProvisionWrapper.Init(APWrapperFactory.APWrapperType.normal);
+            Assert.Equal(AmtType.amt5, wrapper.AMTType);
+            wrapper.m_params.SetITDAccountPasswordInMem("Itd!Pass1");
+            wrapper.m_params.MePassword = mebx;
+            wrapper.m_params.AdminPassword = mebx;
+            byte[] key = AmtProvUtility.Generate3PDSPassword("school", "maiden", "1950");
+            wrapper.m_params.Amt3PDSPassword = key;
+
+            Assert.True(wrapper.StartOperation());
+            for (int i = 0; i < 600 && !wrapper.OperationFinished; i++)
+                Thread.Sleep(100);
+
+            Assert.True(wrapper.OperationFinished);
+            Assert.Equal(enumTaskError.none, wrapper.TaskError);
+            Assert.True(wrapper.OpOk);
+            Assert.Contains(d.Users, u => u.Username.Equals(wrapper.m_params.ITDAccount.Name, StringComparison.OrdinalIgnoreCase));
+            Assert.Equal(4, d.Agents.Count);
+
+            // The admin password lies in the 3PDS block, readable with the security answers.
+            using (AmtSystem amt = new AmtSystem("127.0.0.1", 16992, "admin", mebx, false, false))
+            {
+                amt.Connect();
+                AmtApplication app = amt.Storage.LocateApplication("Intel", "Ssg", "ITDirector");
+                AmtStorageBlock block = amt.Storage.GetStorageBlocks(app).Single(b => b.Name == "MEBx");
+                string stored = null;
+                Assert.True(AmtProvUtility.GetAdminPasswordStringFromBlob(block.ReadBlock(), ref stored, key));
+                Assert.Equal(mebx, stored);
+            }
+        }
+    }
+}
