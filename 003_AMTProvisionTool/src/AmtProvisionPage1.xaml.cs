@@ -840,6 +840,7 @@ namespace AMTProvisionTool
 		{
 			GenericMsgBox msgBox = new GenericMsgBox(Properties.Resources.strAmtProvisionProductName, "Learn More...",
 				GenericMsgBox.enumButtonStyle.OK);
+			msgBox.ShowDialog();
 		}
 	}
 }

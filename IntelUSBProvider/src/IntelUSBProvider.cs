@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Xml;
 
 using MelsaVex.Helper.Logger;
@@ -18,7 +19,7 @@ namespace MelsaVex.Provider.ConfigProvider
     /// </summary>
     public class IntelUSBProvider : BaseProvider
     {
-        static string USBLOG = ISBNHUUtility.GetCurrentDirectory() + "\\USBLog.xml";
+        static string USBLOG = Path.Combine(ISBNHUUtility.GetCurrentDirectory(), "USBLog.xml");
         const uint USB_CONFIGURED = 0x10;
         const uint USB_MONITORING = 0x01;
         const uint DISK_DEVICE = 0x0020;

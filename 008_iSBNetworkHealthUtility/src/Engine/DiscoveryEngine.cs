@@ -282,21 +282,25 @@ namespace ISBNetworkHealthUtility
         /// </summary>
         private void Probe(string ip)
         {
-            SocketError result = SocketError.TimedOut;
-            using (TcpClient client = new TcpClient())
+            SocketError result = SocketError.Success;
+            using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
             {
+                socket.Blocking = false;
                 try
                 {
-                    Task connect = client.ConnectAsync(IPAddress.Parse(ip), AmtPort);
-                    if (connect.Wait(ProbeTimeoutMs))
-                    {
-                        result = SocketError.Success;
-                    }
+                    socket.Connect(IPAddress.Parse(ip), AmtPort);
                 }
-                catch (AggregateException e)
+                catch (SocketException e)
                 {
-                    SocketException se = e.InnerException as SocketException;
-                    result = se == null ? SocketError.SocketError : se.SocketErrorCode;
+                    result = e.SocketErrorCode;
+                }
+                if (result == SocketError.WouldBlock || result == SocketError.InProgress)
+                {
+                    result = SocketError.TimedOut;
+                    if (socket.Poll(ProbeTimeoutMs * 1000, SelectMode.SelectWrite) || socket.Poll(0, SelectMode.SelectError))
+                    {
+                        result = (SocketError)(int)socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Error);
+                    }
                 }
             }
             lock (s_lock)

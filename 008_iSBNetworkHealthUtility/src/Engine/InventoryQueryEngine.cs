@@ -258,8 +258,8 @@ namespace ISBNetworkHealthUtility
         }
 
         /// <summary>
-        /// A connected AMT session to the machine, kept for later queries. The local AMT is reached
-        /// with the agent account of this machine, the others with the monitoring account.
+        /// A connected AMT session to the machine (through LMS for this machine), opened with the
+        /// monitoring account and kept for later queries.
         /// </summary>
         private AmtSystem GetAmtSystem(MachineBaseInfo info, bool bLocal)
         {
@@ -271,20 +271,8 @@ namespace ISBNetworkHealthUtility
                     return system;
                 }
                 AmtGeneralHelper.DisconnectAmt(system);
-                string user = m_userName;
-                string password = m_password;
-                if (bLocal)
-                {
-                    string admin = string.Empty;
-                    string pass = string.Empty;
-                    if (AmtProvUtility.GetAgentPresenceAccount(ref admin, ref pass))
-                    {
-                        user = admin;
-                        password = pass;
-                    }
-                }
                 string address = string.IsNullOrEmpty(info.amtIPAddress) ? info.ipAddress : info.amtIPAddress;
-                system = AmtGeneralHelper.ConnectToAmt(bLocal, address, AmtPort, user, password);
+                system = AmtGeneralHelper.ConnectToAmt(bLocal, address, AmtPort, m_userName, m_password);
                 if (system != null)
                 {
                     m_amtSystems[info.machineId] = system;

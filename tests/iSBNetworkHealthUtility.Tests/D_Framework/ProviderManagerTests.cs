@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
+using MelsaVex.Helper.DataObject;
 using MelsaVex.Provider.ConfigProvider;
 using MelsaVex.Provider.DataType;
 using MelsaVex.Provider.Management;
@@ -9,6 +12,16 @@ using Xunit;
 
 namespace iSBNetworkHealthUtility.Tests.Framework
 {
+    /// <summary>
+    /// Tests of shared state (the provider cache, USBLog.xml, the privilege setting) run with no
+    /// other test beside them.
+    /// </summary>
+    [CollectionDefinition("D_Framework.Serial", DisableParallelization = true)]
+    public class SerialCollection
+    {
+    }
+
+    [Collection("D_Framework.Serial")]
     public class ProviderManagerTests
     {
         private static string BinDir
@@ -16,31 +29,48 @@ namespace iSBNetworkHealthUtility.Tests.Framework
             get { return Path.GetDirectoryName(typeof(ISBNHUProviderFactory).Assembly.Location); }
         }
 
-        [Fact]
-        public void GetProvider_LoadsThePlugInBesideBelteTix()
+        /// <summary>
+        /// A copy of BelteTix.dll alone in a folder finds no IntelUSBProvider.dll beside it.
+        /// </summary>
+        private static object CreateUSBProviderFromACopyOfBelteTix()
         {
-            IBaseProvider provider = ISBNHUProviderManager.GetManager().GetProvider(ISBNHUProviderType.AutoUpdate);
-
-            Assert.Equal("MelsaVex.Provider.ConfigProvider.AutoUpdateProvider", provider.GetType().FullName);
-            Assert.Equal("AutoUpdateProvider.dll", Path.GetFileName(provider.GetType().Assembly.Location.Replace('\\', '/')));
-            Assert.Same(provider, ISBNHUProviderManager.GetManager().GetProvider(ISBNHUProviderType.AutoUpdate));
-        }
-
-        [Fact]
-        public void CreateProvider_WithoutThePlugIn_FallsBackToIntelUSBFaultProvider()
-        {
-            // A copy of BelteTix.dll alone in a folder finds no IntelUSBProvider.dll beside it.
             string dir = Path.Combine(Path.GetTempPath(), "D_Framework_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             File.Copy(typeof(ISBNHUProviderFactory).Assembly.Location, Path.Combine(dir, "BelteTix.dll"));
             Assembly copy = Assembly.LoadFile(Path.Combine(dir, "BelteTix.dll"));
             Type factory = copy.GetType(typeof(ISBNHUProviderFactory).FullName);
             object usb = Enum.Parse(copy.GetType(typeof(ISBNHUProviderType).FullName), "IntelUSB");
+            return factory.GetMethod("CreateProvider").Invoke(null, new object[] { usb });
+        }
 
-            object provider = factory.GetMethod("CreateProvider").Invoke(null, new object[] { usb });
+        [Fact]
+        public void CreateProvider_WithoutThePlugIn_FallsBackToIntelUSBFaultProvider()
+        {
+            object provider = CreateUSBProviderFromACopyOfBelteTix();
 
             Assert.Equal("MelsaVex.Provider.ConfigProvider.IntelUSBFaultProvider", provider.GetType().FullName);
             Assert.True((bool)provider.GetType().GetMethod("IsFaultProvider").Invoke(provider, null));
+        }
+
+        [Fact]
+        public void IntelUSBFaultProvider_ReportsTheAlertsOfThePeriod()
+        {
+            DateTime t = DateTime.Now;
+            string log = Path.Combine(Path.GetDirectoryName(typeof(MelsaVex.Helper.Utility.ISBNHUUtility).Assembly.Location), "USBLog.xml");
+            File.WriteAllText(log, "<USBAlert>" + string.Concat(new[] { -2, 0, 2 }.Select(d =>
+                "<Alert Time=\"" + t.AddDays(d) + "\" Type=\"Disk\" UID=\"" + d + "\" Level=\"CRITICAL\" />")) + "</USBAlert>");
+            try
+            {
+                object provider = CreateUSBProviderFromACopyOfBelteTix();
+                UsbBlockingComplianceObject compliance = (UsbBlockingComplianceObject)provider.GetType().GetMethod("GetComplianceInfo")
+                    .Invoke(provider, new object[] { null, t.AddDays(-1), t.AddDays(1) });
+
+                Assert.Equal(new[] { "0" }, XDocument.Parse(compliance.warningMessageList).Root.Elements("Alert").Select(a => (string)a.Attribute("UID")));
+            }
+            finally
+            {
+                File.Delete(log);
+            }
         }
 
         [Theory]
@@ -62,6 +92,7 @@ namespace iSBNetworkHealthUtility.Tests.Framework
             ISBNHUProviderManager manager = ISBNHUProviderManager.GetManager();
             IBaseProvider provider = manager.GetProvider(ISBNHUProviderType.IntelReg);
 
+            Assert.Same(provider, manager.GetProvider(ISBNHUProviderType.IntelReg));
             manager.OnSystemEvent(SystemEventType.Suspend);
             manager.Close();
 

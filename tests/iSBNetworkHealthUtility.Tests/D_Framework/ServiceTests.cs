@@ -8,7 +8,7 @@ using Xunit;
 
 namespace iSBNetworkHealthUtility.Tests.Framework
 {
-    [Collection("PrivilegeSetting")]
+    [Collection("D_Framework.Serial")]
     public class ServiceTests : IDisposable
     {
         // The privilege setting lives in the registry; the values written here are put back afterwards.

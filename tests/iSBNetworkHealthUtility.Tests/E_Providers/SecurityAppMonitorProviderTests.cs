@@ -27,7 +27,7 @@ namespace iSBNetworkHealthUtility.Tests.Providers
         }
 
         [Fact]
-        public void TheConfigurationSetIsStoredInTheRegistryAndReadBack()
+        public void TheConfigurationSetIsStoredInTheRegistryReadBackAndItsChangeLogged()
         {
             Registry.LocalMachine.CreateSubKey(RegistrySettingCatalog.SettingRoot).Close();
             var provider = new SecurityAppMonitorProvider();
@@ -40,6 +40,9 @@ namespace iSBNetworkHealthUtility.Tests.Providers
                 Firewall = new MonitoredProcessInfo { bIsSelected = false },
             };
 
+            provider.SetConfiguration(Client("1.5"), new SecurityAppMonitorConfigDataObject { AntiVirus = new MonitoredProcessInfo(), Firewall = new MonitoredProcessInfo() });
+            DateTime before = DateTime.Now;
+
             Assert.Equal(0, provider.SetConfiguration(Client("1.5"), config));
 
             var read = (SecurityAppMonitorConfigDataObject)provider.GetConfiguration(Client("1.5"));
@@ -51,6 +54,9 @@ namespace iSBNetworkHealthUtility.Tests.Providers
                 Assert.Contains("AntiVirusSelected=\"True\"", (string)key.GetValue("SoftwareHealthMonitor"));
             }
             Assert.Null(provider.GetConfiguration(Client("1.0")));
+            var compliance = (SecurityAppMonitorComplianceObject)provider.GetComplianceInfo(null, before, DateTime.Now);
+            Assert.Contains(compliance.msgInfoList.Cast<ISBNHUMessageInfo>(), m => m.messageInfoID == "SHM_POLICY_ENABLE_CHANGE" && m.datetime >= before);
+            Assert.Equal(3, compliance.appMonitorMappingTable.Count);
             provider.Uninitialize();
         }
 

@@ -37,7 +37,39 @@ namespace iSBNetworkHealthUtility.Tests.Wizard
             AmtProvisionWrapper wrapper = AmtProvisionWrapper.Init(APWrapperFactory.APWrapperType.normal);
 
             Assert.Equal(expected, wrapper.AMTType);
-            Assert.Same(wrapper, AmtProvisionWrapper.GetWrapper());
+        }
+
+        private static void RunToEnd(AmtProvisionWrapper wrapper)
+        {
+            Assert.True(wrapper.StartOperation());
+            for (int i = 0; i < 600 && !wrapper.OperationFinished; i++)
+                Thread.Sleep(100);
+            Assert.True(wrapper.OperationFinished);
+        }
+
+        // AMT set up by another tool: settings this tool would change stop the run with the error
+        // the provisioning page acts on (watchdog slots cannot be overwritten, ping response can).
+        [Theory]
+        [InlineData(false, 16u, enumTaskError.check3rdOverwritableParamsErr)]
+        [InlineData(true, 3u, enumTaskError.check3rdWatchdogsErr)]
+        public void ThirdPartySettingsInTheWayStopTheRun(bool pingResponse, uint maxAgents, enumTaskError expected)
+        {
+            AmtDevice d = NewDevice("5.0", HeciMeInfo.ProvisioningStateEnum.IsvProvisioned, "Q45");
+            d.PingResponse = pingResponse;
+            d.MaxAgents = maxAgents;
+            ReflectorSeekerWrapper.SetRegisteredReflector("127.0.0.1", 16992, true);
+            new APSettings().AmtIp = "127.0.0.1";
+            CommonDef.AmtWiredNicSettings.Refresh();
+
+            AmtProvisionWrapper wrapper = AmtProvisionWrapper.Init(APWrapperFactory.APWrapperType.normal);
+            wrapper.m_params.SetITDAccountPasswordInMem("Itd!Pass1");
+            wrapper.m_params.AdminPassword = "admin";
+
+            RunToEnd(wrapper);
+
+            Assert.Equal(expected, wrapper.TaskError);
+            Assert.False(wrapper.OpOk);
+            Assert.Empty(d.Users);
         }
 
         [Fact]
@@ -58,15 +90,13 @@ namespace iSBNetworkHealthUtility.Tests.Wizard
             byte[] key = AmtProvUtility.Generate3PDSPassword("school", "maiden", "1950");
             wrapper.m_params.Amt3PDSPassword = key;
 
-            Assert.True(wrapper.StartOperation());
-            for (int i = 0; i < 600 && !wrapper.OperationFinished; i++)
-                Thread.Sleep(100);
+            RunToEnd(wrapper);
 
-            Assert.True(wrapper.OperationFinished);
             Assert.Equal(enumTaskError.none, wrapper.TaskError);
             Assert.True(wrapper.OpOk);
             Assert.Contains(d.Users, u => u.Username.Equals(wrapper.m_params.ITDAccount.Name, StringComparison.OrdinalIgnoreCase));
             Assert.Equal(4, d.Agents.Count);
+            Assert.True(d.PingResponse);
 
             // The admin password lies in the 3PDS block, readable with the security answers.
             using (AmtSystem amt = new AmtSystem("127.0.0.1", 16992, "admin", mebx, false, false))

@@ -39,20 +39,20 @@ namespace ISBNetworkHealthUtility.Configuration
             }
         }
 
-        private static bool s_bProviderStarted;
+        private static IBaseProvider s_startedProvider;
 
         /// <summary>
         /// The SecurityAppMonitor provider of the provider manager, started (Initialize) on first use
-        /// in this process.
+        /// in this process and again when the manager created a new one.
         /// </summary>
         internal static IBaseProvider GetProvider()
         {
             IBaseProvider provider = ISBNHUProviderManager.GetManager().GetProvider(ISBNHUProviderType.SecurityAppMonitor);
             lock (s_lock)
             {
-                if (provider != null && !s_bProviderStarted)
+                if (provider != null && provider != s_startedProvider && provider.Initialize())
                 {
-                    s_bProviderStarted = provider.Initialize();
+                    s_startedProvider = provider;
                 }
             }
             return provider;
