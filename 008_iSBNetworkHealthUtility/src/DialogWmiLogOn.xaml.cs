@@ -13,7 +13,10 @@ namespace iSBNetworkHealthUtility
     public partial class DialogWmiLogOn : Window
     {
         private readonly bool m_bFirstLaunchHV;
-        private bool m_bNotified;
+        private bool m_bOK;
+        private bool m_bIncorrectPassword;
+        private string m_strUserName;
+        private string m_strPassword;
 
         public DialogWmiLogOn(bool bFirstLaunchHV, bool bCachedPwdChanged)
         {
@@ -30,37 +33,30 @@ namespace iSBNetworkHealthUtility
 
         private void okButton_Click(object sender, RoutedEventArgs e)
         {
-            string strUserName = textBoxUserName.Text;
-            string strPassword = passwordBox.Password;
-            bool bIncorrectPassword = strPassword != passwordBoxConfirm.Password;
-            if (!bIncorrectPassword && checkBoxRemember.IsChecked == true)
+            m_bOK = true;
+            m_strUserName = textBoxUserName.Text;
+            m_strPassword = passwordBox.Password;
+            m_bIncorrectPassword = m_strPassword != passwordBoxConfirm.Password;
+            if (!m_bIncorrectPassword && checkBoxRemember.IsChecked == true)
             {
-                ((App)Application.Current).m_bWmiLogonCredentialCached = new HVCrypto().SaveProtectData(strUserName, strPassword,
+                ((App)Application.Current).m_bWmiLogonCredentialCached = new HVCrypto().SaveProtectData(m_strUserName, m_strPassword,
                     CommonUtility.GetValidFilename(ISBNHUUtility.GetCurrentLogonUserName()));
             }
-            Notify(true, strUserName, strPassword, bIncorrectPassword);
+            Close();
         }
 
         private void cancelButton_Click(object sender, RoutedEventArgs e)
         {
-            Notify(false, null, null, false);
+            Close();
         }
 
+        /// <summary>
+        /// Closing the dialog in any way hands the outcome to the tray.
+        /// </summary>
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            Notify(false, null, null, false);
-        }
-
-        private void Notify(bool bOK, string strUserName, string strPassword, bool bIncorrectPassword)
-        {
-            if (m_bNotified)
-            {
-                return;
-            }
-            m_bNotified = true;
-            Close();
-            ((App)Application.Current).GetTrayIcon().OnLogonWinClosed(bOK, strUserName, strPassword, bIncorrectPassword, m_bFirstLaunchHV);
+            ((App)Application.Current).GetTrayIcon().OnLogonWinClosed(m_bOK, m_strUserName, m_strPassword, m_bIncorrectPassword, m_bFirstLaunchHV);
         }
     }
 }

@@ -269,6 +269,7 @@ namespace ISBNetworkHealthUtility
                 options.MaxDegreeOfParallelism = ParallelProbes;
                 Parallel.ForEach(addresses.ToArray(), options, delegate(object ip) { Probe((string)ip); });
                 UpdateOverallLevel();
+                InventoryQueryEngine.GetInventoryQueryEngine().CheckServiceState();
             }
             finally
             {

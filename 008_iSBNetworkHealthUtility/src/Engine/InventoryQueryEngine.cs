@@ -1,14 +1,18 @@
 using System;
 using System.Collections;
+using System.ServiceProcess;
 using AmtProvHelper;
 using BelteTix.QueryProvider;
 using ISBNetworkHealthUtility.DataCache;
 using ManageabilityStack;
+using MelsaVex.Helper.Constant;
 using MelsaVex.Helper.DataObject;
+using MelsaVex.Helper.Event;
 using MelsaVex.Helper.Logger;
 using MelsaVex.Helper.MessageHistory;
 using MelsaVex.Helper.Utility;
 using MelsaVex.Provider.DataType;
+using MelsaVex.Provider.Event;
 using MelsaVex.Provider.Management;
 using MelsaVex.Provider.QueryProvider;
 
@@ -56,6 +60,7 @@ namespace ISBNetworkHealthUtility
         private ComplianceRuleLevelChangeHandler m_levelChange;
         private ServiceStateChangeHandler m_serviceStateChange;
         private ComplianceRuleLevel m_lastLevel = ComplianceRuleLevel.Discovery;
+        private bool m_bServiceRunning;
         private string m_userName = string.Empty;
         private string m_password = string.Empty;
 
@@ -263,22 +268,31 @@ namespace ISBNetworkHealthUtility
         /// </summary>
         private AmtSystem GetAmtSystem(MachineBaseInfo info, bool bLocal)
         {
+            AmtSystem system;
+            string user, password;
             lock (s_lock)
             {
-                AmtSystem system = m_amtSystems[info.machineId] as AmtSystem;
+                system = m_amtSystems[info.machineId] as AmtSystem;
                 if (system != null && system.State == AmtSystemObjState.Connected)
                 {
                     return system;
                 }
-                AmtGeneralHelper.DisconnectAmt(system);
-                string address = string.IsNullOrEmpty(info.amtIPAddress) ? info.ipAddress : info.amtIPAddress;
-                system = AmtGeneralHelper.ConnectToAmt(bLocal, address, AmtPort, m_userName, m_password);
-                if (system != null)
+                m_amtSystems.Remove(info.machineId);
+                user = m_userName;
+                password = m_password;
+            }
+            // Connecting takes seconds, so it runs outside the lock.
+            AmtGeneralHelper.DisconnectAmt(system);
+            string address = string.IsNullOrEmpty(info.amtIPAddress) ? info.ipAddress : info.amtIPAddress;
+            system = AmtGeneralHelper.ConnectToAmt(bLocal, address, AmtPort, user, password);
+            if (system != null)
+            {
+                lock (s_lock)
                 {
                     m_amtSystems[info.machineId] = system;
                 }
-                return system;
             }
+            return system;
         }
 
         public bool IsMessageAcknowledged(string machineId, MessageType type, ulong messageId)
@@ -362,14 +376,35 @@ namespace ISBNetworkHealthUtility
         }
 
         /// <summary>
-        /// Passes a state change of the local ITD service (an event string of the service) to the tray.
+        /// Tells the tray (as a service event string) when the ITD service of this machine, which
+        /// answers the inventory queries, has stopped since the last check.
         /// </summary>
-        internal void RaiseServiceStateChange(string eventInfo)
+        internal void CheckServiceState()
         {
-            ServiceStateChangeHandler handler = m_serviceStateChange;
-            if (handler != null)
+            bool bRunning;
+            try
             {
-                handler(eventInfo);
+                using (ServiceController service = new ServiceController(ITDServiceConstants.ProcessName))
+                {
+                    bRunning = service.Status == ServiceControllerStatus.Running;
+                }
+            }
+            catch (Exception e)
+            {
+                ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Debug, "InventoryQueryEngine", "Service state: {0}", e.Message);
+                return;
+            }
+            bool bStopped = m_bServiceRunning && !bRunning;
+            m_bServiceRunning = bRunning;
+            ServiceStateChangeHandler handler = m_serviceStateChange;
+            if (bStopped && handler != null)
+            {
+                ISBNHUEventInfo info = new ISBNHUEventInfo();
+                info.eventType = ISBNHUEventType.ITDServiceEvent;
+                info.eventInfoID = BalloonEventFormatID.ITDServiceStopped;
+                info.eventSeverity = enumEventSeverity.Warning;
+                info.eventInfoParameters.Add("ID:" + ISBNHUEventType.ITDServiceEvent.ToString());
+                handler(ISBNHUEventInfo.ToEventString(ISBNHUEventType.ITDServiceEvent, info));
             }
         }
 

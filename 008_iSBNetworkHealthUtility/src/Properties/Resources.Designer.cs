@@ -3067,6 +3067,15 @@ namespace iSBNetworkHealthUtility.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to USB devices were blocked on your computer. {0}.
+        /// </summary>
+        public static string String_TI_Balloon_InfoFormat_MULTIEVENT {
+            get {
+                return ResourceManager.GetString("String_TI_Balloon_InfoFormat_MULTIEVENT", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Software health monitor policy change: {1} ({2}). {0}.
         /// </summary>
         public static string String_TI_Balloon_InfoFormat_SHM_POLICY_CHANGE {
