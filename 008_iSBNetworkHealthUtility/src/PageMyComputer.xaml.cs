@@ -2097,6 +2097,7 @@ namespace iSBNetworkHealthUtility
                             {
                                 // These codes leave the grid exactly as the last update set it.
                                 case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.amtInfoNoAvailable:
+                                case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.privisionedByIsv:
                                     break;
                                 case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.provisionedByItd:
                                     MyAmtSetupUsage.Visibility = Visibility.Visible;
@@ -2291,6 +2292,7 @@ namespace iSBNetworkHealthUtility
                                             m_nCheckAMTProvisionPreConditionsShortInterval = m_nCheckAMTProvisionPreConditionsShortInterval + m_nCheckAMTProvisionPreConditionsShortInterval;
                                         }
                                         break;
+                                    case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.privisionedByIsv:
                                     case AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode.generalProvisionOk:
                                         m_bCheckAMTProvisionPreConditions = false;
                                         break;

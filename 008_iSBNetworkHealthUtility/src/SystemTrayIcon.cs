@@ -895,7 +895,7 @@ namespace iSBNetworkHealthUtility
                 lMode = (long)eTrayIconMode.TrayIconMode_NonActivated;
             }
             // private mode
-            else if (HVPUserMode.Private == privilegeSetting.UserMode)
+            else if (HVPUserMode.AdvanceMode == privilegeSetting.UserMode)
             {
                 // disable certain UI function
                 if (uiSetting.IsPrivilegeSettingDisabled)

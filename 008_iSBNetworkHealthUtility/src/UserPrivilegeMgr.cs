@@ -39,7 +39,7 @@ namespace iSBNetworkHealthUtility
         {
             bool IsOwner = true;
             HVPrivilegeSetting hvPri = new HVPrivilegeSetting();
-            if (hvPri.IsPrivilegeActived && (hvPri.UserMode == HVPUserMode.SAMT))
+            if (hvPri.IsPrivilegeActived && (hvPri.UserMode == HVPUserMode.StandardMode))
             {
                 string username = MelsaVex.Helper.Utility.ISBNHUUtility.GetCurrentLogonUserNameInLower();
                 IsOwner = username == hvPri.SB_Owner.ToLower();

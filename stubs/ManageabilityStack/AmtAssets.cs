@@ -164,8 +164,7 @@ namespace ManageabilityStack
 
     public enum InterfaceModeType
     {
-        SeparateMAC,
-        SharedMAC
+        SeparateMAC
     }
 
     public class IPv4ParametersType

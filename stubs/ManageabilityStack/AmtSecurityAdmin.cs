@@ -20,8 +20,6 @@ namespace ManageabilityStack.AmtSecurityAdmin
 
     public enum AccessPermissionType
     {
-        LocalOnly,
-        NetworkOnly,
         All
     }
 
@@ -60,7 +58,6 @@ namespace ManageabilityStack.AmtSecurityAdmin
 
     public class EnabledInterfaces
     {
-        public bool WebUI { get; set; }
         public bool SerialOverLAN { get; set; }
         public bool IdeRedirection { get; set; }
     }
@@ -160,7 +157,7 @@ namespace ManageabilityStack.AmtSecurityAdmin
                 throw new UnauthorizedAccessException("admin session needed");
             }
             EnabledInterfaces i = System.Device.Interfaces;
-            return new EnabledInterfaces { WebUI = i.WebUI, SerialOverLAN = i.SerialOverLAN, IdeRedirection = i.IdeRedirection };
+            return new EnabledInterfaces { SerialOverLAN = i.SerialOverLAN, IdeRedirection = i.IdeRedirection };
         }
 
         public AmtCallStatus SetEnabledInterfaces(EnabledInterfaces interfaces)
@@ -169,7 +166,7 @@ namespace ManageabilityStack.AmtSecurityAdmin
             {
                 return AmtCallStatus.NotPermitted;
             }
-            System.Device.Interfaces = new EnabledInterfaces { WebUI = interfaces.WebUI, SerialOverLAN = interfaces.SerialOverLAN, IdeRedirection = interfaces.IdeRedirection };
+            System.Device.Interfaces = new EnabledInterfaces { SerialOverLAN = interfaces.SerialOverLAN, IdeRedirection = interfaces.IdeRedirection };
             return AmtCallStatus.Success;
         }
 

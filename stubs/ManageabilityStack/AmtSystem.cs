@@ -44,8 +44,6 @@ namespace ManageabilityStack
 
     public class AmtSystem : IDisposable
     {
-        private string _host;
-        private int _port;
         private string _user;
         private string _password;
         private string _loggedOnUser;
@@ -55,8 +53,6 @@ namespace ManageabilityStack
 
         public AmtSystem(string host, int port, string user, string password, bool useTls, bool useKerberos)
         {
-            _host = host;
-            _port = port;
             _user = user;
             _password = password;
             UseTls = useTls;

@@ -26,7 +26,6 @@ namespace ManageabilityStack
         /// <summary>Agent state as the firmware reports it.</summary>
         public enum AgentState : byte
         {
-            Unavailable = 0,
             Stopped = 1,
             Running = 2,
             Expired = 3

@@ -123,7 +123,7 @@ namespace ISBNetworkHealthUtility
                 if (type == ComplianceRuleType.HdSpaceUtilize)
                 {
                     Hashtable values = new Hashtable();
-                    if (engine.QueryInventoryType(machineId, InventoryTypeConstant.HDUsage, ref values) != InventoryQueryResult.Succeed
+                    if (engine.QueryInventoryType(machineId, InventoryTypeConstant.HDUsage, ref values) != InventoryQueryResult.Success
                         || values[DataFieldConstant.PercentFreeSpace] == null)
                     {
                         return ComplianceRuleLevel.NotSupported;
@@ -134,7 +134,7 @@ namespace ISBNetworkHealthUtility
                              : type == ComplianceRuleType.PowerUsage ? DataFieldConstant.PowerUsage
                              : DataFieldConstant.SecurityAppMonitor;
                 string value = string.Empty;
-                if (engine.QueryDataField(machineId, InventoryTypeConstant.VPRO, field, ref value) != InventoryQueryResult.Succeed)
+                if (engine.QueryDataField(machineId, InventoryTypeConstant.VPRO, field, ref value) != InventoryQueryResult.Success)
                 {
                     return ComplianceRuleLevel.NotSupported;
                 }
@@ -201,7 +201,7 @@ namespace ISBNetworkHealthUtility
         private ComplianceRuleLevel GetBackupLevel(string machineId)
         {
             string value = string.Empty;
-            if (InventoryQueryEngine.GetInventoryQueryEngine().QueryDataField(machineId, InventoryTypeConstant.MSBackup, DataFieldConstant.MSBackup, ref value) != InventoryQueryResult.Succeed)
+            if (InventoryQueryEngine.GetInventoryQueryEngine().QueryDataField(machineId, InventoryTypeConstant.MSBackup, DataFieldConstant.MSBackup, ref value) != InventoryQueryResult.Success)
             {
                 return ComplianceRuleLevel.NotSupported;
             }
@@ -242,7 +242,7 @@ namespace ISBNetworkHealthUtility
         {
             string value = string.Empty;
             string field = type == MessageType.PowerUsage ? DataFieldConstant.PowerUsage : DataFieldConstant.SecurityAppMonitor;
-            if (InventoryQueryEngine.GetInventoryQueryEngine().QueryDataField(machineId, InventoryTypeConstant.VPRO, field, ref value) != InventoryQueryResult.Succeed)
+            if (InventoryQueryEngine.GetInventoryQueryEngine().QueryDataField(machineId, InventoryTypeConstant.VPRO, field, ref value) != InventoryQueryResult.Success)
             {
                 return new ArrayList();
             }
@@ -257,7 +257,7 @@ namespace ISBNetworkHealthUtility
         internal ArrayList GetUsbAlertIds(string machineId)
         {
             string value = string.Empty;
-            if (InventoryQueryEngine.GetInventoryQueryEngine().QueryDataField(machineId, InventoryTypeConstant.VPRO, DataFieldConstant.USBBlocking, ref value) != InventoryQueryResult.Succeed)
+            if (InventoryQueryEngine.GetInventoryQueryEngine().QueryDataField(machineId, InventoryTypeConstant.VPRO, DataFieldConstant.USBBlocking, ref value) != InventoryQueryResult.Success)
             {
                 return new ArrayList();
             }

@@ -87,16 +87,11 @@ namespace ISBNetworkHealthUtility
         }
 
         /// <summary>
-        /// The machine whose details are on screen: it is queried first on each refresh.
+        /// The machine whose details are on screen (System Details tells the engine).
         /// </summary>
         public static void SetWatchingMachine(string machineId)
         {
             s_watchingMachine = machineId ?? string.Empty;
-        }
-
-        internal static string WatchingMachine
-        {
-            get { return s_watchingMachine; }
         }
 
         public void RegisterClientUpdateEvent(ClientUpdateEventHandler handler) { lock (s_lock) { m_clientUpdate += handler; } }
@@ -185,7 +180,7 @@ namespace ISBNetworkHealthUtility
             IInventoryQueryProvider provider = FindProvider(machineId, inventoryType, out context);
             if (provider == null)
             {
-                return InventoryQueryResult.InventoryTypeNotSupport;
+                return InventoryQueryResult.NotSupportInventory;
             }
             return provider.QueryInventoryType(context, inventoryType, ref inventoryValue);
         }
@@ -196,7 +191,7 @@ namespace ISBNetworkHealthUtility
             IInventoryQueryProvider provider = FindProvider(machineId, inventoryType, out context);
             if (provider == null)
             {
-                return InventoryQueryResult.InventoryTypeNotSupport;
+                return InventoryQueryResult.NotSupportInventory;
             }
             return provider.QueryDataField(context, inventoryType, dataField, ref dataValue);
         }
@@ -248,6 +243,7 @@ namespace ISBNetworkHealthUtility
             context.AddProperty(QueryContextContant.IP, info.ipAddress);
             context.AddProperty(QueryContextContant.HostName, info.hostName);
             context.AddProperty(QueryContextContant.Local, bLocal);
+            context.AddProperty(QueryContextContant.ClientVersion, iSBNetworkHealthUtility.AuthorizationTest.ITDVersion);
             context.AddProperty(QueryContextContant.UserName, m_userName);
             context.AddProperty(QueryContextContant.Password, m_password);
             if (bAmt)

@@ -15,19 +15,31 @@ namespace MelsaVex.Provider.ActivationHelper
     {
         private static readonly TimeSpan Interval = TimeSpan.FromHours(1);
         private readonly string name;
+        private readonly Hashtable managers;
         private readonly ArrayList tasks = new ArrayList();
         private readonly ActivationClient server = new ActivationClient();
         private Timer timer;
 
-        protected BaseActivationManager(string name)
+        protected BaseActivationManager(string name, Hashtable managers)
         {
             this.name = name;
+            this.managers = managers;
             timer = new Timer(delegate { ActivationNow(); }, null, Interval, Interval);
         }
 
-        public string Name
+        /// <summary>
+        /// The manager of this name in the program's table, created on the first request.
+        /// </summary>
+        protected static BaseActivationManager GetActivationManager(Hashtable managers, string name, Converter<string, BaseActivationManager> create)
         {
-            get { return name; }
+            lock (managers)
+            {
+                if (!managers.ContainsKey(name))
+                {
+                    managers.Add(name, create(name));
+                }
+                return (BaseActivationManager)managers[name];
+            }
         }
 
         /// <summary>
@@ -94,7 +106,7 @@ namespace MelsaVex.Provider.ActivationHelper
         }
 
         /// <summary>
-        /// Stops the timer and forgets the manager and its tasks.
+        /// Stops the timer and forgets the manager and its tasks, so the next request creates a new one.
         /// </summary>
         public void DeleteActivationManager()
         {
@@ -107,13 +119,11 @@ namespace MelsaVex.Provider.ActivationHelper
                 }
                 tasks.Clear();
             }
-            Forget();
+            lock (managers)
+            {
+                managers.Remove(name);
+            }
         }
-
-        /// <summary>
-        /// Removes this manager from its factory, so the next request creates a new one.
-        /// </summary>
-        protected abstract void Forget();
 
         private ActivationTask FindTask(string systemUUID, REGTYPE type)
         {

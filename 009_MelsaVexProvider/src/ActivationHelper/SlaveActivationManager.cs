@@ -10,28 +10,13 @@ namespace MelsaVex.Provider.ActivationHelper
         private static readonly Hashtable managers = new Hashtable();
 
         private SlaveActivationManager(string name)
-            : base(name)
+            : base(name, managers)
         {
         }
 
         public static BaseActivationManager GetActivationManager(string name)
         {
-            lock (managers)
-            {
-                if (!managers.ContainsKey(name))
-                {
-                    managers.Add(name, new SlaveActivationManager(name));
-                }
-                return (BaseActivationManager)managers[name];
-            }
-        }
-
-        protected override void Forget()
-        {
-            lock (managers)
-            {
-                managers.Remove(Name);
-            }
+            return GetActivationManager(managers, name, delegate(string n) { return new SlaveActivationManager(n); });
         }
     }
 }

@@ -108,8 +108,7 @@ namespace MelsaVex.Provider.QueryProvider.SystemHealthWMI
         }
 
         /// <summary>
-        /// Reads the Windows version of the host; the Security Center, hardware and backup queries
-        /// depend on it.
+        /// Reads the Windows version of the host; the Security Center and backup queries depend on it.
         /// </summary>
         public bool GetBasicOSInfo()
         {
@@ -154,10 +153,6 @@ namespace MelsaVex.Provider.QueryProvider.SystemHealthWMI
         public ProviderStatus GetHWAssetInfo(out HWAsset info)
         {
             info = new HWAsset();
-            if (osMajorVersion == 0)
-            {
-                return ProviderStatus.INVALID_STATE;
-            }
             try
             {
                 foreach (ManagementBaseObject cs in Query(cimv2Scope, "SELECT Manufacturer, Model FROM Win32_ComputerSystem"))

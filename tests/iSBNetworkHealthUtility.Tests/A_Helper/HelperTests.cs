@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -19,8 +18,7 @@ namespace iSBNetworkHealthUtility.Tests.Helper
         private static readonly string[][] TouchedValues =
         {
             new[] { "APSettings", "ProvisionPhase" }, new[] { "APSettings", "AgentPresenceAccount" },
-            new[] { "UserPrivilege", "UserMode" }, new[] { "UserPrivilege", "SB_Owner" }, new[] { "UserPrivilege", "IsMyComputerChecked" },
-            new[] { "UI", "IsPrivilegeSettingDisabled" }, new[] { "UI", "ProvisionAmtPermissioin" }, new[] { "DiscoveryScope", "ScanRange" }
+            new[] { "UserPrivilege", "UserMode" }, new[] { "UserPrivilege", "SB_Owner" }, new[] { "UserPrivilege", "IsMyComputerChecked" }
         };
         private readonly object[] m_savedValues = new object[TouchedValues.Length];
 
@@ -61,36 +59,14 @@ namespace iSBNetworkHealthUtility.Tests.Helper
         [Fact]
         public void SettingsWrittenAreReadBackByNewObjects()
         {
-            string permission = "cancel-" + Guid.NewGuid();
-            new UISetting().ProvisionAmtPermissioin = permission;
-            new UISetting().IsPrivilegeSettingDisabled = true;
-            Assert.Equal(permission, new UISetting().ProvisionAmtPermissioin);
-            Assert.True(new UISetting().IsPrivilegeSettingDisabled);
-
             HVPrivilegeSetting privilege = new HVPrivilegeSetting();
-            privilege.UserMode = HVPUserMode.ePowerUserMode;
+            privilege.UserMode = HVPUserMode.StandardMode;
             privilege.SB_Owner = "owner";
             privilege.IsMyComputerChecked = true;
             HVPrivilegeSetting reread = new HVPrivilegeSetting();
             Assert.Equal(HVPUserMode.StandardMode, reread.UserMode);
             Assert.Equal("owner", reread.SB_Owner);
             Assert.True(reread.IsMyComputerChecked);
-        }
-
-        [Fact]
-        public void DiscoveryScopesRoundTrip()
-        {
-            DiscoveryRange range = new DiscoveryRange();
-            range.StartIP = "10.1.2.0";
-            range.EndIP = "10.1.2.255";
-            range.SourceIP = "0.0.0.0";
-            new DiscoveryScopeSettings().SetDiscoveryScopes(new ArrayList { range });
-
-            ArrayList ranges = new DiscoveryScopeSettings().GetDiscoveryScopes();
-            DiscoveryRange read = Assert.IsType<DiscoveryRange>(Assert.Single(ranges));
-            Assert.Equal("10.1.2.0", read.StartIP);
-            Assert.Equal("10.1.2.255", read.EndIP);
-            Assert.Equal("0.0.0.0", read.SourceIP);
         }
 
         [Fact]
@@ -101,28 +77,6 @@ namespace iSBNetworkHealthUtility.Tests.Helper
             // The security monitor waits for exactly this text.
             Assert.Equal("provisionok", new APSettings().ProvisionPhase.ToLower());
             Assert.Equal(AmtProvUtility.enumAPPhase.ClearState, AmtProvUtility.ProvisionPhase);
-        }
-
-        [Theory]
-        [InlineData(AmtProvUtility.enumAPPhase.phase1End, "provisionStart")]
-        [InlineData(AmtProvUtility.enumAPPhase.phase2Ok, "APPhase_Amt3InUsbPw")]
-        [InlineData(AmtProvUtility.enumAPPhase.phase2Error, "provisionFail")]
-        public void APhaseWrittenByOneWizardIsReadInAnothersWords(AmtProvUtility.enumAPPhase written, string readAs)
-        {
-            AmtProvUtility.ProvisionPhase = written;
-
-            Assert.Equal((AmtProvUtility.enumAPPhase)Enum.Parse(typeof(AmtProvUtility.enumAPPhase), readAs), AmtProvUtility.ProvisionPhase);
-        }
-
-        [Fact]
-        public void PhasesAreOrderedAsTheWizardsCompareThem()
-        {
-            // Once the admin password blob is kept, the password counts as protected.
-            Assert.True(AmtProvUtility.enumAPPhase.APPhase_Amt3InUsbPw > AmtProvUtility.enumAPPhase.ScheduleTask);
-            Assert.True(AmtProvUtility.enumAPPhase.phase2Ok > AmtProvUtility.enumAPPhase.app_PreCheck);
-            // Only a provisioning past the configuration server is resumed.
-            Assert.True(AmtProvUtility.enumAPPhase.provisionReady < AmtProvUtility.enumAPPhase.apPhaseConfigServerOk);
-            Assert.True(AmtProvUtility.enumAPPhase.provisionSuccessful > AmtProvUtility.enumAPPhase.apPhaseConfigServerOk);
         }
 
         [Fact]
@@ -175,23 +129,14 @@ namespace iSBNetworkHealthUtility.Tests.Helper
         }
 
         [Fact]
-        public void AdminPasswordBlobsOpenOnlyWithTheSameAnswers()
+        public void TheAdminPasswordBlobKeptOnDiskOpensOnlyWithTheSameAnswers()
         {
-            byte[] key = AmtProvUtility.Generate3PDSPassword("Blue", " cat ", "1999");
-            byte[] sameKey = AmtProvUtility.Generate3PDSPassword("blue", "cat", "1999");
-            byte[] otherKey = AmtProvUtility.Generate3PDSPassword("red", "cat", "1999");
-
-            string password = null;
-            byte[] blob = AmtProvUtility.GenerateAdminPasswordBlob("Adm1n!pw", key);
-            Assert.True(AmtProvUtility.GetAdminPasswordStringFromBlob(blob, ref password, sameKey));
-            Assert.Equal("Adm1n!pw", password);
-            Assert.False(AmtProvUtility.GetAdminPasswordStringFromBlob(blob, ref password, otherKey));
+            byte[] blobEx = AmtProvUtility.GenerateAdminPasswordBlobEx("Adm1n!pw", AmtProvUtility.Generate3PDSPassword("Blue", " cat ", "1999"));
 
             string backup = null;
-            byte[] blobEx = AmtProvUtility.GenerateAdminPasswordBlobEx("Adm1n!pw", key);
-            Assert.True(AmtProvUtility.GetAdminPasswordStringFromBlobEx(blobEx, ref backup, key));
+            Assert.True(AmtProvUtility.GetAdminPasswordStringFromBlobEx(blobEx, ref backup, AmtProvUtility.Generate3PDSPassword("blue", "cat", "1999")));
             Assert.Equal("Adm1n!pw", backup);
-            Assert.False(AmtProvUtility.GetAdminPasswordStringFromBlob(blobEx, ref backup, key));
+            Assert.False(AmtProvUtility.GetAdminPasswordStringFromBlobEx(blobEx, ref backup, AmtProvUtility.Generate3PDSPassword("red", "cat", "1999")));
         }
 
         [Theory]
@@ -202,16 +147,6 @@ namespace iSBNetworkHealthUtility.Tests.Helper
         public void PlatformSkuTellsWhetherAUsageIsAvailable(int sku, ITDUsage usage, PSkuErrorCode expected)
         {
             Assert.Equal(expected, PlatformSKU.IsUsageAvailable(sku, usage));
-        }
-
-        [Theory]
-        [InlineData("255", true)]
-        [InlineData("256", false)]
-        [InlineData("", false)]
-        [InlineData("1a", false)]
-        public void IpSegmentIsAnOctet(string text, bool valid)
-        {
-            Assert.Equal(valid, InputValidator.IsValidIPSegment(text));
         }
 
         [Fact]

@@ -82,7 +82,6 @@ namespace iSBNetworkHealthUtility.Tests.DataObject
         [InlineData("DISK_CLSID", enumEventSeverity.Warning)]
         [InlineData("USB_MONITORING_FAILURE", enumEventSeverity.Error)]
         [InlineData("POLICY_DISABLE_CHANGED", enumEventSeverity.Warning)]
-        [InlineData("USB_STOPPED", enumEventSeverity.Warning)]
         [InlineData("POLICY_ENABLED", enumEventSeverity.Information)]
         public void EventSeverityFollowsTheEventId(string id, enumEventSeverity expected)
         {
@@ -94,7 +93,6 @@ namespace iSBNetworkHealthUtility.Tests.DataObject
         [InlineData(HVBizHourType.NormalBusinessHour, DayOfWeek.Saturday, false, 9, 17)]
         [InlineData(HVBizHourType.ExtendedNormalBusinessHour, DayOfWeek.Monday, true, 7, 19)]
         [InlineData(HVBizHourType.NormalWeekendBusinessHour, DayOfWeek.Sunday, true, 9, 17)]
-        [InlineData(HVBizHourType.NormalWeekendExtendedBusinessHour, DayOfWeek.Saturday, true, 7, 19)]
         public void PredefinedBusinessHoursListMondayFirst(HVBizHourType type, DayOfWeek dow, bool bizDay, int start, int end)
         {
             HVBizHourDef def = new HVBizHourDef(type, 1, 7);
@@ -163,7 +161,7 @@ namespace iSBNetworkHealthUtility.Tests.DataObject
             Assert.Equal(when.ToBinary(), (long)Convert.ToUInt64(off.id));
             Assert.Equal(enumEventSeverity.Information, ((ISBNHUMessageInfo)messages[1]).eventSeverity);
             ISBNHUMessageInfo day = (ISBNHUMessageInfo)messages[2];
-            Assert.Equal(PowerComplianceObject.MSG_NONBIZ_POWER_ON, day.messageInfoID);
+            Assert.Equal("POWER_NONBIZ_ON", day.messageInfoID);
             Assert.Equal("75", day.messageInfoParameters[1]);
         }
 

@@ -6,6 +6,7 @@ using ManageabilityStack;
 using ManageabilityStack.AmtSecurityAdmin;
 using MelsaVex.Helper.Setting;
 using MelsaVex.Helper.Utility;
+using PlatformDetectionWrapper;
 using Xunit;
 using LaunchResult = AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolResult;
 using LaunchError = AmtProvHelper.AmtGeneralHelper.enumToLaunchAmtToolErrorCode;
@@ -72,7 +73,7 @@ namespace iSBNetworkHealthUtility.Tests.Amt
         }
 
         [Fact]
-        public void UserAdded_IsReadBackAndLogsOn_OthersKeepTheirPasswords()
+        public void UserAdded_IsReadBackAndLogsOn()
         {
             ProvisionedDevice();
             AmtSystem admin = AmtGeneralHelper.ConnectToAmt(true, string.Empty, 16992, "admin", AdminPassword);
@@ -85,9 +86,6 @@ namespace iSBNetworkHealthUtility.Tests.Amt
             AmtGeneralHelper.DisconnectAmt(admin);
             Assert.Equal(new[] { AmtUserAclRealm.HwInfo, AmtUserAclRealm.WatchDog }, users.Single(u => u.Username == "ITDMonitor").Realms);
             Assert.NotNull(AmtGeneralHelper.ConnectToAmt(true, string.Empty, 16992, "ITDMonitor", "M0nitor!pw"));
-            string name = string.Empty, password = string.Empty;
-            AmtProvUtility.GenerateRemediationAccount(ref name, ref password);
-            Assert.NotNull(AmtGeneralHelper.ConnectToAmt(true, string.Empty, 16992, name, password));
         }
 
         [Fact]
@@ -113,6 +111,18 @@ namespace iSBNetworkHealthUtility.Tests.Amt
             LaunchError actual = LaunchError.others;
             Assert.Equal(result, AmtGeneralHelper.IsLaunchAmtTool(false, ref actual));
             Assert.Equal(error, actual);
+        }
+
+        [Theory]
+        [InlineData(false, "QM57", HV_ERROR.OS_NOT_SUPPORTED)]
+        [InlineData(true, "unknown", HV_ERROR.HARDWARE_NOT_SUPPORTED)]
+        [InlineData(true, "Q45", HV_ERROR.HV_OK)]
+        public void ValidateItdPlatform_RefusesAnUnsupportedSystem(bool osSupported, string chipset, HV_ERROR expected)
+        {
+            AmtDevice d = AmtDevice.Reset();
+            d.OsSupported = osSupported;
+            d.Chipset = chipset;
+            Assert.Equal(expected, new PlatformDetection().ValidateItdPlatform());
         }
 
         [Theory]

@@ -40,12 +40,12 @@ namespace iSBNetworkHealthUtility.Tests.TrayApp
             string localId = ISBNHUUtility.GetLocalSystemUUID().ToString();
 
             Hashtable asset = null;
-            Assert.Equal(InventoryQueryResult.Succeed, engine.QueryInventoryType(localId, InventoryTypeConstant.AMTHardwareAsset, ref asset));
+            Assert.Equal(InventoryQueryResult.Success, engine.QueryInventoryType(localId, InventoryTypeConstant.AMTHardwareAsset, ref asset));
             Assert.Equal("Model 7", asset[DataFieldConstant.PT_COMPUTER_SYSTEM_Product]);
             string version = null;
-            Assert.Equal(InventoryQueryResult.Succeed, engine.QueryDataField(localId, InventoryTypeConstant.AMTHardwareAsset, DataFieldConstant.PT_PROCESSOR_ID, ref version));
+            Assert.Equal(InventoryQueryResult.Success, engine.QueryDataField(localId, InventoryTypeConstant.AMTHardwareAsset, DataFieldConstant.PT_PROCESSOR_ID, ref version));
             Assert.Equal("0x306A9", version);
-            Assert.Equal(InventoryQueryResult.InventoryTypeNotSupport, engine.QueryInventoryType("no-such-machine", InventoryTypeConstant.AMTHardwareAsset, ref asset));
+            Assert.Equal(InventoryQueryResult.NotSupportInventory, engine.QueryInventoryType("no-such-machine", InventoryTypeConstant.AMTHardwareAsset, ref asset));
         }
     }
 

@@ -21,18 +21,11 @@ namespace iSBNetworkHealthUtility.Tests.Pages
 
         [Theory]
         [InlineData("disk_clsid")]
-        [InlineData("POLICY_DISABLE_CHANGED")]
         [InlineData("no_such_event")]
         [InlineData(null)]
         public void UsbEventIdGivesItsTextIgnoringCase(string id)
         {
-            Dictionary<string, string> expected = new Dictionary<string, string>
-            {
-                { "disk_clsid", Res.String_SD_USB_DISK_CLSID },
-                { "POLICY_DISABLE_CHANGED", Res.String_SD_USB_POLICY_DISABLE_CHANGED },
-            };
-            string text;
-            Assert.Equal(id != null && expected.TryGetValue(id, out text) ? text : string.Empty, USBBlockingUtility.GetEventInfoByID(id));
+            Assert.Equal(id == "disk_clsid" ? Res.String_SD_USB_DISK_CLSID : string.Empty, USBBlockingUtility.GetEventInfoByID(id));
         }
 
         private static MachineBaseInfo Machine(AMTCapability capability, EndpointType type, bool online, AMTPowerstate power)

@@ -1,8 +1,7 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Xml.Serialization;
-using MelsaVex.Helper.Logger;
+using MelsaVex.Helper.DataObject;
 using MelsaVex.Helper.MessageHistory;
 
 namespace MelsaVex.Helper.Backup
@@ -21,12 +20,7 @@ namespace MelsaVex.Helper.Backup
 
         public static string Serialize(SystemBackupInfo info)
         {
-            XmlSerializer serializer = new XmlSerializer(typeof(SystemBackupInfo));
-            using (StringWriter writer = new StringWriter())
-            {
-                serializer.Serialize(writer, info);
-                return writer.ToString();
-            }
+            return BaseDataObject.Serialize(info);
         }
 
         /// <summary>
@@ -34,19 +28,7 @@ namespace MelsaVex.Helper.Backup
         /// </summary>
         public static SystemBackupInfo Deserialize(string text)
         {
-            try
-            {
-                XmlSerializer serializer = new XmlSerializer(typeof(SystemBackupInfo));
-                using (StringReader reader = new StringReader(text))
-                {
-                    return serializer.Deserialize(reader) as SystemBackupInfo;
-                }
-            }
-            catch (Exception ex)
-            {
-                ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Error, "SystemBackupInfo.Deserialize", "{0}", ex.Message);
-                return null;
-            }
+            return BaseDataObject.Deserialize(typeof(SystemBackupInfo), text) as SystemBackupInfo;
         }
     }
 }

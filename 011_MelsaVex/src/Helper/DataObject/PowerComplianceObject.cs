@@ -51,7 +51,7 @@ namespace MelsaVex.Helper.DataObject
     public class PowerComplianceObject : ComplianceBaseObject
     {
         /// <summary>Message ID of a day with on-time outside the business hours.</summary>
-        public const string MSG_NONBIZ_POWER_ON = "POWER_NONBIZ_ON";
+        private const string MSG_NONBIZ_POWER_ON = "POWER_NONBIZ_ON";
 
         public PowerUsageConfigDataObject powerUsageConfig;
         public ArrayList serviceStatus;

@@ -14,11 +14,7 @@ namespace MelsaVex.Helper.Setting
 		/// service while anyone is signed in.
 		/// </summary>
 		AdvanceMode = 0,
-		StandardMode = 1,
-		// The tray program's names: every user (private) mode is the advanced mode, the
-		// owner-based (shared) mode is the standard mode.
-		Private = AdvanceMode, EveryUser = AdvanceMode,
-		ePowerUserMode = StandardMode, SAMT = StandardMode, CurrentUser = StandardMode }
+		StandardMode = 1 }
 	public class HVPrivilege
 	{
 		public bool CanModify;

@@ -31,7 +31,6 @@ namespace MelsaVex.Helper.Setting
         public string ByITD
         {
             get { return GetString("ByITD", "NoLaunch"); }
-            set { SetValue("ByITD", value); }
         }
 
         public bool GeneralProvisionOk
