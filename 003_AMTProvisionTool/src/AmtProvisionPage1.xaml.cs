@@ -200,9 +200,9 @@ namespace AMTProvisionTool
 		private void OnUpdateUI_InitNetworkFailed()
 		{
 			AmtProvisionWrapper wrapper = AmtProvisionWrapper.GetWrapper();
-			// Only the reporting phase offers retry or a different logon; every other phase
-			// abandons network setup and jumps to the end.
-			if (wrapper.m_params.ProvisionPhase != AmtProvUtility.enumAPPhase.TRY_AMT_REPORTING)
+			// Only phase 2, which registers with the relay, offers retry or a different logon;
+			// every other phase abandons network setup and jumps to the end.
+			if (wrapper.m_params.ProvisionPhase != AmtProvUtility.enumAPPhase.inPhase2)
 			{
 				m_InitNetworkThread = null;
 				Wizard.GotoLastPage();
@@ -262,7 +262,7 @@ namespace AMTProvisionTool
 		private void OnUpdateUI_AmtNicDisconnected()
 		{
 			AmtProvisionWrapper wrapper = AmtProvisionWrapper.GetWrapper();
-			if (wrapper.m_params.ProvisionPhase != AmtProvUtility.enumAPPhase.TRY_AMT_REPORTING)
+			if (wrapper.m_params.ProvisionPhase != AmtProvUtility.enumAPPhase.inPhase2)
 			{
 				m_InitNetworkThread = null;
 				Wizard.GotoLastPage();

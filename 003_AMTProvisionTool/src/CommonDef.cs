@@ -108,8 +108,7 @@ namespace AMTProvisionTool
         {
             get 
             {
-                // Always uses the built-in URL and ignores the registry override above.
-                return CommonRoutine.GenerateHyperlinkString(Properties.Resources.strUsbCompatibilityLink, IntelUsbCompatibilityUrl, null);
+                return CommonRoutine.GenerateHyperlinkString(Properties.Resources.strUsbCompatibilityLink, UsbCompatibilityUrl, null);
             }
         }
 

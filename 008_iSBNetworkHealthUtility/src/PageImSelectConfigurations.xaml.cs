@@ -1162,44 +1162,43 @@ namespace iSBNetworkHealthUtility
         public void ApplyConfigurations(bool bSaveCurrentConfigurations)
         {
             ImportConfigurationsDataSource ds = FindResource("ImportConfigurationsDS") as ImportConfigurationsDataSource;
-            // An entry is dropped only when its checkbox is enabled and unchecked. Entries whose
-            // checkbox is disabled are left in the map whatever their check state. Entries for
-            // settings absent from the file were never in the map.
-            if ((UserPrivilegeConfigCheckBox.IsEnabled == true) && (ds.UserPrivilegeCheckedProperty == false))
+            // An entry is dropped when its checkbox is unchecked or disabled (not supported
+            // here). Entries for settings absent from the file were never in the map.
+            if ((UserPrivilegeConfigCheckBox.IsEnabled == false) || (ds.UserPrivilegeCheckedProperty == false))
             {
                 // Removing unselected keys must happen before the activation checks below, so
                 // activation is only requested for settings that will really be imported.
                 m_htConfigurations.Remove(ExportImportSettingsDataFieldConstant.Settings_UserPrivilege);
             }
-            if ((LocalMgmtConfigCheckBox.IsEnabled == true) && (ds.LocalComputerMgmtCheckedProperty == false))
+            if ((LocalMgmtConfigCheckBox.IsEnabled == false) || (ds.LocalComputerMgmtCheckedProperty == false))
             {
                 m_htConfigurations.Remove(ExportImportSettingsDataFieldConstant.Settings_MyComputer_DisableLocalMgmt);
             }
-            if ((AdditionalSubnetsConfigCheckBox.IsEnabled == true) && (ds.AdditionalSubnetsCheckedProperty == false))
+            if ((AdditionalSubnetsConfigCheckBox.IsEnabled == false) || (ds.AdditionalSubnetsCheckedProperty == false))
             {
                 m_htConfigurations.Remove(ExportImportSettingsDataFieldConstant.Settings_MyNetwork_AdditionalSubnets);
             }
-            if ((MonitorDataBackupRestoreCheckBox.IsEnabled == true) && (ds.MonitorDataBackupRestoreCheckedProperty == false))
+            if ((MonitorDataBackupRestoreCheckBox.IsEnabled == false) || (ds.MonitorDataBackupRestoreCheckedProperty == false))
             {
                 m_htConfigurations.Remove(ExportImportSettingsDataFieldConstant.Settings_MyNetwork_MonitorMSBackupRestoreCheckEnabled);
             }
-            if ((SecurityCenterConfigCheckBox.IsEnabled == true) && (ds.SecurityCenterRequiredListCheckedProperty == false))
+            if ((SecurityCenterConfigCheckBox.IsEnabled == false) || (ds.SecurityCenterRequiredListCheckedProperty == false))
             {
                 m_htConfigurations.Remove(ExportImportSettingsDataFieldConstant.Settings_MyNetwork_SecurityCenterList);
             }
-            if ((HDFreeSpaceConfigCheckBox.IsEnabled == true) && (ds.HDFreeSpaceThresholgCheckedProperty == false))
+            if ((HDFreeSpaceConfigCheckBox.IsEnabled == false) || (ds.HDFreeSpaceThresholgCheckedProperty == false))
             {
                 m_htConfigurations.Remove(ExportImportSettingsDataFieldConstant.Settings_MyNetwork_HDFreeSpaceThreshold);
             }
-            if ((USBBlockingConfigCheckBox.IsEnabled == true) && (ds.USBBlockingCheckedProperty == false))
+            if ((USBBlockingConfigCheckBox.IsEnabled == false) || (ds.USBBlockingCheckedProperty == false))
             {
                 m_htConfigurations.Remove(ExportImportSettingsDataFieldConstant.MyComputer_USBBlocking);
             }
-            if ((SoftwareHealthMonitorConfigCheckBox.IsEnabled == true) && (ds.SoftwareHealthMonitorCheckedProperty == false))
+            if ((SoftwareHealthMonitorConfigCheckBox.IsEnabled == false) || (ds.SoftwareHealthMonitorCheckedProperty == false))
             {
                 m_htConfigurations.Remove(ExportImportSettingsDataFieldConstant.MyComputer_SecurityAppMonitor);
             }
-            if ((PowerUsageConfigCheckBox.IsEnabled == true) && (ds.PowerUsageMonitorCheckedProperty == false))
+            if ((PowerUsageConfigCheckBox.IsEnabled == false) || (ds.PowerUsageMonitorCheckedProperty == false))
             {
                 m_htConfigurations.Remove(ExportImportSettingsDataFieldConstant.MyComputer_PowerUsage);
             }

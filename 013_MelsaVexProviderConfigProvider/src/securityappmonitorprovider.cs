@@ -662,6 +662,7 @@ namespace MelsaVex.Provider.ConfigProvider
             string strEvent = ISBNHUEventInfo.ToEventString(ISBNHUEventType.SecurityEvent, eventInfo);
             ISBNHULogger.GetLogger().Log( ISBNHULogLevel.Error, "SecurityAppMonitor:StartHeartbeat", "{0}", strEvent );
             ISBNHUEventArgs eventArgs = new ISBNHUEventArgs( ISBNHUEventType.SecurityEvent, strEvent );
+            OnEvent(ISBNHUEventType.SecurityEvent, eventArgs);
             break;
           }
         }
