@@ -59,10 +59,10 @@ namespace AMTProvisionTool
         {
             // Page1 may open a message box at once, which needs the shown window as its owner.
             if (m_current == null)
-                ShowPage(APPage1);
+                GotoPage(APPage1);
         }
 
-        private void ShowPage(BasePage page)
+        public void GotoPage(BasePage page)
         {
             if (m_current != null)
             {
@@ -81,7 +81,7 @@ namespace AMTProvisionTool
             {
                 if (!m_pages[i].Hidden && m_pages[i].OnPreActive())
                 {
-                    ShowPage(m_pages[i]);
+                    GotoPage(m_pages[i]);
                     return;
                 }
             }
@@ -95,11 +95,6 @@ namespace AMTProvisionTool
         public void GotoLastPage()
         {
             MoveTo(m_pages.Count, -1);
-        }
-
-        public void GotoPage(BasePage page)
-        {
-            ShowPage(page);
         }
 
         public void ShowErrorMessageBox(string message)

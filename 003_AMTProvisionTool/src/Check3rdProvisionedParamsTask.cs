@@ -66,7 +66,7 @@ namespace AMTProvisionTool
             }
             if (m_itd.checkWLANSettings)
             {
-                ManageabilityStack.EnvironmentDetectionType environment;
+                EnvironmentDetectionType environment;
                 if (amt.SecurityAdmin.GetEnvironmentDetection(out environment) == AmtCallStatus.Success && environment != null)
                 {
                     current.environment.valid = true;

@@ -43,13 +43,6 @@ namespace iSBNetworkHealthUtility
             NextButton.IsEnabled = false;
         }
 
-        public override bool DoIt()
-        {
-            base.DoIt();
-
-            return m_bOKButtonClicked;
-        }
-
         protected override void OnClosed(EventArgs e)
         {
             SaveCurrentConfigPage.OnExit();

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Xml;
 using ISBNetworkHealthUtility.DataCache;
+using ISBNetworkHealthUtility.Filter;
 using iSBNetworkHealthUtility;
 using MelsaVex.Helper.Constant;
 using MelsaVex.Helper.DataObject;
@@ -221,18 +222,15 @@ namespace ISBNetworkHealthUtility
             return ComplianceRuleLevel.Red;
         }
 
+        /// <summary>
+        /// The messages that System Details shows: the filter drops the acknowledged and the out of date ones.
+        /// </summary>
         private static ArrayList Unacknowledged(string machineId, MessageType type, ArrayList messages)
         {
-            InventoryQueryEngine engine = InventoryQueryEngine.GetInventoryQueryEngine();
-            ArrayList list = new ArrayList();
-            foreach (ISBNHUMessageInfo msg in messages)
-            {
-                if (!engine.IsMessageAcknowledged(machineId, type, Convert.ToUInt64(msg.id)) && !engine.IsMessageOutofDate(msg.datetime))
-                {
-                    list.Add(msg);
-                }
-            }
-            return list;
+            FilterContext context = new FilterContext();
+            context.AddProperty(FilterContext.MessageType, type);
+            context.AddProperty(FilterContext.MachineID, machineId);
+            return ITDFilterManager.GetManager().CheckMessage(context, messages);
         }
 
         /// <summary>

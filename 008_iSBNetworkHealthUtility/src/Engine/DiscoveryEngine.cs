@@ -361,13 +361,7 @@ namespace ISBNetworkHealthUtility
         {
             lock (s_lock)
             {
-                for (int i = m_success.Count - 1; i >= 0; i--)
-                {
-                    if (((MachineBaseInfo)m_success[i]).machineId == info.machineId)
-                    {
-                        m_success.RemoveAt(i);
-                    }
-                }
+                RemoveById(m_success, info.machineId);
                 m_success.Add(info);
             }
             InventoryQueryEngine.GetInventoryQueryEngine().UpdateMachine(info);
@@ -384,6 +378,17 @@ namespace ISBNetworkHealthUtility
             }
         }
 
+        private static void RemoveById(ArrayList list, string machineId)
+        {
+            for (int i = list.Count - 1; i >= 0; i--)
+            {
+                if (((MachineBaseInfo)list[i]).machineId == machineId)
+                {
+                    list.RemoveAt(i);
+                }
+            }
+        }
+
         /// <summary>
         /// Drops a machine the user removed from the console.
         /// </summary>
@@ -391,13 +396,7 @@ namespace ISBNetworkHealthUtility
         {
             lock (s_lock)
             {
-                for (int i = m_success.Count - 1; i >= 0; i--)
-                {
-                    if (((MachineBaseInfo)m_success[i]).machineId == machineId)
-                    {
-                        m_success.RemoveAt(i);
-                    }
-                }
+                RemoveById(m_success, machineId);
             }
             RaiseGUIUpdate();
         }

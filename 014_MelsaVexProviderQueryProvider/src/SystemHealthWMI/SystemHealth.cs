@@ -33,6 +33,10 @@ namespace MelsaVex.Provider.QueryProvider.SystemHealthWMI
         private const string REGKEY_FIREWALL = "SYSTEM\\CurrentControlSet\\Services\\SharedAccess\\Parameters\\FirewallPolicy\\StandardProfile";
         private const string REGKEY_SECURITYCENTER_POLICY = "SOFTWARE\\Policies\\Microsoft\\Windows NT\\Security Center";
 
+        /// <summary>
+        /// The host the scopes connect to; "." when it is this machine, which is then asked without
+        /// credentials.
+        /// </summary>
         private readonly string hostName;
         private readonly ManagementScope cimv2Scope;
         private readonly ManagementScope securityCenterScope;
@@ -53,7 +57,7 @@ namespace MelsaVex.Provider.QueryProvider.SystemHealthWMI
 
         public SystemHealth(string hostName)
         {
-            this.hostName = hostName == null ? string.Empty : hostName;
+            this.hostName = IsLocalHost(hostName) ? "." : hostName;
             cimv2Scope = MakeScope(NS_CIMV2, null, null);
             securityCenterScope = MakeScope(NS_SECURITYCENTER, null, null);
             securityCenter2Scope = MakeScope(NS_SECURITYCENTER2, null, null);
@@ -68,7 +72,7 @@ namespace MelsaVex.Provider.QueryProvider.SystemHealthWMI
         public SystemHealth(InventoryQueryContext context)
         {
             object host = context.GetProperty(QueryContextContant.HostName);
-            hostName = host == null ? string.Empty : host.ToString();
+            hostName = IsLocalHost(Convert.ToString(host)) ? "." : host.ToString();
             string user = context.GetProperty(QueryContextContant.UserName) as string;
             string password = context.GetProperty(QueryContextContant.Password) as string;
             cimv2Scope = (context.GetProperty(QueryContextContant.CIMV2Connection) as ManagementScope) ?? MakeScope(NS_CIMV2, user, password);
@@ -531,13 +535,12 @@ namespace MelsaVex.Provider.QueryProvider.SystemHealthWMI
         private ManagementScope MakeScope(string ns, string user, string password)
         {
             ConnectionOptions options = new ConnectionOptions();
-            if (!IsLocalHost(hostName) && !string.IsNullOrEmpty(user))
+            if (hostName != "." && !string.IsNullOrEmpty(user))
             {
                 options.Username = user;
                 options.Password = password;
             }
-            string host = IsLocalHost(hostName) ? "." : hostName;
-            return new ManagementScope("\\\\" + host + "\\" + ns, options);
+            return new ManagementScope("\\\\" + hostName + "\\" + ns, options);
         }
 
         private static ManagementObjectCollection Query(ManagementScope scope, string wql)

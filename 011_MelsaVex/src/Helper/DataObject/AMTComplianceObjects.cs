@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Globalization;
 using System.Xml.Serialization;
 using MelsaVex.Helper.Constant;
 using MelsaVex.Helper.MessageHistory;
@@ -69,12 +68,8 @@ namespace MelsaVex.Helper.DataObject
                         break;
                     }
                 }
-                ISBNHUMessageInfo msg = new ISBNHUMessageInfo();
-                msg.id = entry.ID.ToString(CultureInfo.InvariantCulture);
-                msg.datetime = entry.date;
-                msg.messageInfoID = infoId;
-                msg.eventSeverity = (entry.eventseverity == EventSeverity.Critical) ? enumEventSeverity.Critical : enumEventSeverity.Error;
-                list.Add(msg);
+                list.Add(ISBNHUMessageInfo.Create(entry.ID, entry.date, infoId,
+                    (entry.eventseverity == EventSeverity.Critical) ? enumEventSeverity.Critical : enumEventSeverity.Error));
             }
             return list;
         }

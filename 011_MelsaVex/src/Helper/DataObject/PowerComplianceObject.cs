@@ -78,7 +78,7 @@ namespace MelsaVex.Helper.DataObject
                 {
                     HVPowerStatusType type = (HVPowerStatusType)status.StatusId;
                     bool off = (type == HVPowerStatusType.POWERMONITOR_OFF || type == HVPowerStatusType.CONFIGONON_OFF);
-                    list.Add(NewMessage(status.ID, status.date, type.ToString(), off ? enumEventSeverity.Warning : enumEventSeverity.Information));
+                    list.Add(ISBNHUMessageInfo.Create(status.ID, status.date, type.ToString(), off ? enumEventSeverity.Warning : enumEventSeverity.Information));
                 }
             }
             if (powerComplianceSummary != null)
@@ -87,7 +87,7 @@ namespace MelsaVex.Helper.DataObject
                 {
                     if (!day.IsSatisfied)
                     {
-                        ISBNHUMessageInfo msg = NewMessage(day.ID, day.date, MSG_NONBIZ_POWER_ON, enumEventSeverity.Warning);
+                        ISBNHUMessageInfo msg = ISBNHUMessageInfo.Create(day.ID, day.date, MSG_NONBIZ_POWER_ON, enumEventSeverity.Warning);
                         msg.messageInfoParameters.Add(day.date.ToString("d", CultureInfo.CurrentCulture));
                         msg.messageInfoParameters.Add(day.NonBizPowerOnMinutes.ToString(CultureInfo.InvariantCulture));
                         list.Add(msg);
@@ -95,16 +95,6 @@ namespace MelsaVex.Helper.DataObject
                 }
             }
             return list;
-        }
-
-        private static ISBNHUMessageInfo NewMessage(long id, DateTime date, string infoId, enumEventSeverity severity)
-        {
-            ISBNHUMessageInfo msg = new ISBNHUMessageInfo();
-            msg.id = id.ToString(CultureInfo.InvariantCulture);
-            msg.datetime = date;
-            msg.messageInfoID = infoId;
-            msg.eventSeverity = severity;
-            return msg;
         }
     }
 }

@@ -43,7 +43,7 @@ namespace MelsaVex.Helper.Event
             using (XmlWriter writer = XmlWriter.Create(sb, settings))
             {
                 writer.WriteStartElement(ElementEvent);
-                writer.WriteAttributeString("type", (info.eventType ?? type) == null ? string.Empty : (info.eventType ?? type).ToString());
+                writer.WriteAttributeString("type", Convert.ToString(info.eventType ?? type));
                 writer.WriteAttributeString("id", info.eventInfoID ?? string.Empty);
                 writer.WriteAttributeString("severity", info.eventSeverity.ToString());
                 writer.WriteAttributeString("flag", info.flag.ToString(System.Globalization.CultureInfo.InvariantCulture));

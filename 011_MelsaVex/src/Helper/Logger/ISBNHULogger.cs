@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using MelsaVex.Helper.Utility;
 
 namespace MelsaVex.Helper.Logger
 {
@@ -53,7 +54,7 @@ namespace MelsaVex.Helper.Logger
 
         private ISBNHULogger()
         {
-            m_strLogFile = Path.Combine(Path.GetDirectoryName(typeof(ISBNHULogger).Assembly.Location), LogFileName);
+            m_strLogFile = Path.Combine(ISBNHUUtility.GetCurrentDirectory(), LogFileName);
             m_nProcessId = Process.GetCurrentProcess().Id;
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml.Serialization;
 using MelsaVex.Helper.Constant;
 
@@ -29,5 +30,15 @@ namespace MelsaVex.Helper.MessageHistory
 
         [XmlArrayItem(typeof(string))]
         public ArrayList messageInfoParameters = new ArrayList();
+
+        internal static ISBNHUMessageInfo Create(long id, DateTime date, string infoId, enumEventSeverity severity)
+        {
+            ISBNHUMessageInfo msg = new ISBNHUMessageInfo();
+            msg.id = id.ToString(CultureInfo.InvariantCulture);
+            msg.datetime = date;
+            msg.messageInfoID = infoId;
+            msg.eventSeverity = severity;
+            return msg;
+        }
     }
 }

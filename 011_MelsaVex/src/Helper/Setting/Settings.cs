@@ -27,6 +27,12 @@ namespace MelsaVex.Helper.Setting
             set { SetValue("AmtBackupInfo", value); }
         }
 
+        /// <summary>The wizard's agent-presence account, protected for the machine; null when none is kept.</summary>
+        public byte[] AgentPresenceAccount
+        {
+            get { return GetValue("AgentPresenceAccount") as byte[]; }
+        }
+
         /// <summary>"Launch" when the tray program may start the wizard, else "NoLaunch".</summary>
         public string ByITD
         {
