@@ -36,6 +36,21 @@ namespace AMTProvisionTool
         public override bool Execute()
         {
             base.Status = enumTaskStatus.inProgress;
+            try
+            {
+                return CheckSettings();
+            }
+            catch (Exception e)
+            {
+                // Settings that cannot be read are not taken as free: the page asks before overwriting.
+                MelsaVex.Helper.Logger.ISBNHULogger.GetLogger().Log(MelsaVex.Helper.Logger.ISBNHULogLevel.Error,
+                    "Check3rdProvisionedParams", "exception : {0}", e.Message);
+                return Fail(Resources.strCheck3rdProvisionedParamErr, enumTaskError.check3rdOverwritableParamsErr);
+            }
+        }
+
+        private bool CheckSettings()
+        {
             AmtSystem amt = m_wrapper.Amt;
             AmtCurrentSettingsParam current = new AmtCurrentSettingsParam();
             m_params.AmtCurrentSettings = current;

@@ -31,6 +31,11 @@ namespace AMTProvisionTool
                     {
                         amt.UseTls = true;
                         amt.Connect();
+                        // The session connects in the background: wait while it is connecting, as ConnectToAmt does.
+                        for (int i = 0; i < 20 && amt.State == AmtSystemObjState.Connecting; i++)
+                        {
+                            System.Threading.Thread.Sleep(1000);
+                        }
                         ok = (amt.State == AmtSystemObjState.Connected);
                     }
                 }
