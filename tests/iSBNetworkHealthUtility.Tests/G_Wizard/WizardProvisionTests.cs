@@ -24,6 +24,8 @@ namespace iSBNetworkHealthUtility.Tests.Wizard
             d.Chipset = chipset;
             d.ProvisioningState = state;
             AmtProvisionWrapper.AmtInfo = null;
+            CommonRoutine.ClearRegistry(); // no wizard state left by an earlier test
+            AmtProvisionWrapper.ProvisionedType = enumProvisionedType.none;
             return d;
         }
 
@@ -70,6 +72,36 @@ namespace iSBNetworkHealthUtility.Tests.Wizard
             Assert.Equal(expected, wrapper.TaskError);
             Assert.False(wrapper.OpOk);
             Assert.Empty(d.Users);
+        }
+
+        // Restarted after phase 1: the device is in Post state and the stored phase is the one the
+        // base wrapper leaves, so the Calpella wrapper itself resumes with phase 2, whose general
+        // pass provisions the device.
+        [Fact]
+        public void CalpellaResumesPhaseTwoAfterPhaseOne()
+        {
+            const string mebx = "Ne3w!Pass";
+            AmtDevice d = NewDevice("6.0", HeciMeInfo.ProvisioningStateEnum.Post, "QM57");
+            d.AdminPassword = mebx;
+            ReflectorSeekerWrapper.SetRegisteredReflector("127.0.0.1", 16992, true);
+            new APSettings().AmtIp = "127.0.0.1";
+            CommonDef.AmtWiredNicSettings.Refresh();
+            AmtProvisionWrapper.ProvisionedType = enumProvisionedType.amtCalpellaProvision;
+            AmtProvUtility.ProvisionPhase = AmtProvUtility.enumAPPhase.phase2_par1Ok;
+
+            AmtProvisionWrapper wrapper = AmtProvisionWrapper.Init(APWrapperFactory.APWrapperType.normal);
+            Assert.Equal("AmtCalpellaProvisionWrapper", wrapper.GetType().Name);
+            wrapper.m_params.SetITDAccountPasswordInMem("Itd!Pass1");
+            wrapper.m_params.MePassword = mebx;
+            wrapper.m_params.AdminPassword = mebx;
+            wrapper.m_params.Amt3PDSPassword = AmtProvUtility.Generate3PDSPassword("school", "maiden", "1950");
+
+            RunToEnd(wrapper);
+
+            Assert.Equal(enumTaskError.none, wrapper.TaskError);
+            Assert.True(wrapper.m_params.GeneralProvision);
+            Assert.Contains(d.Users, u => u.Username.Equals(wrapper.m_params.ITDAccount.Name, StringComparison.OrdinalIgnoreCase));
+            Assert.Equal(4, d.Agents.Count);
         }
 
         [Fact]
