@@ -4,6 +4,7 @@ using System.Xml;
 
 using MelsaVex.Helper.Logger;
 using MelsaVex.Helper.DataObject;
+using MelsaVex.Helper.Event;
 using MelsaVex.Helper.Utility;
 using MelsaVex.Provider.DataType;
 using MelsaVex.Provider.Event;
@@ -176,7 +177,11 @@ namespace MelsaVex.Provider.ConfigProvider
         private void OnDeviceBlocked(string classId)
         {
             LogAlert(classId);
-            OnEvent(ISBNHUEventType.USB_LSM_LOG, new ISBNHUEventArgs(ISBNHUEventType.USB_LSM_LOG, classId));
+            ISBNHUEventInfo eventInfo = new ISBNHUEventInfo();
+            eventInfo.eventInfoID = classId;
+            eventInfo.eventSeverity = ISBNHUEventInfo.GetEventSeverityByID(ISBNHUEventType.USB_LSM_LOG, classId);
+            string strEvent = ISBNHUEventInfo.ToEventString(ISBNHUEventType.USB_LSM_LOG, eventInfo);
+            OnEvent(ISBNHUEventType.USB_LSM_LOG, new ISBNHUEventArgs(ISBNHUEventType.USB_LSM_LOG, strEvent));
         }
 
         private static XmlDocument LoadLog()

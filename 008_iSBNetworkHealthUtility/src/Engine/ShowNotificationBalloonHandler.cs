@@ -56,7 +56,13 @@ namespace ISBNetworkHealthUtility
                 return;
             }
             s_observer = new ShowNotificationBalloonHandler();
-            Register(ISBNHUProviderManager.GetManager().GetProvider(ISBNHUProviderType.IntelUSB), ISBNHUEventType.USB_LSM_LOG);
+            // Started here, as SATConfiguration starts the software health one, so it watches the driver.
+            IBaseProvider usbProvider = ISBNHUProviderManager.GetManager().GetProvider(ISBNHUProviderType.IntelUSB);
+            if (usbProvider != null)
+            {
+                usbProvider.Initialize();
+            }
+            Register(usbProvider, ISBNHUEventType.USB_LSM_LOG);
             Register(Configuration.SATConfiguration.GetProvider(), ISBNHUEventType.SecurityEvent);
         }
 

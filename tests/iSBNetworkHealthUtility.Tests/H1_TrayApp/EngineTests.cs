@@ -8,6 +8,7 @@ using ISBNetworkHealthUtility;
 using ISBNetworkHealthUtility.Configuration;
 using ISBNetworkHealthUtility.DataCache;
 using ISBNetworkHealthUtility.Filter;
+using iSBNetworkHealthUtility.Properties;
 using ManageabilityStack;
 using MelsaVex.Helper.Constant;
 using MelsaVex.Helper.DataObject;
@@ -15,8 +16,11 @@ using MelsaVex.Helper.Event;
 using MelsaVex.Helper.MessageHistory;
 using MelsaVex.Helper.Setting;
 using MelsaVex.Helper.Utility;
+using MelsaVex.Provider.ConfigProvider;
+using MelsaVex.Provider.Event;
 using MelsaVex.Provider.QueryProvider;
 using Microsoft.Win32;
+using USBBlockingDriver;
 using Xunit;
 
 namespace iSBNetworkHealthUtility.Tests.TrayApp
@@ -133,6 +137,30 @@ namespace iSBNetworkHealthUtility.Tests.TrayApp
             var read = (SecurityAppMonitorConfigDataObject)sat.GetSecurityAppMonitorConfiguration();
             Assert.True(read.bIsEnabled && read.AntiVirus.bIsSelected);
             Assert.False(read.Firewall.bIsSelected);
+        }
+
+        [Fact]
+        public void ABlockedUSBDeviceReachesTheTrayAsAnEventItReads()
+        {
+            const uint PRINTER = 0x0010;
+            string received = null;
+            USBNotificationDelegate handler = text => received = text;
+            ShowNotificationBalloonHandler.TrayIconNotificationEvents.USBNotificationEvent += handler;
+            try
+            {
+                ShowNotificationBalloonHandler.Init();
+                new IntelUSBProvider().SetBlockPolicy(PRINTER, 1);
+                UsbBlockingDevice.Open().Plug(PRINTER, "PRINTER_CLSID");
+            }
+            finally
+            {
+                ShowNotificationBalloonHandler.TrayIconNotificationEvents.USBNotificationEvent -= handler;
+            }
+
+            ISBNHUEventInfo info = ISBNHUEventInfo.ToEventObject(ISBNHUEventType.USBNotificationEvent, received);
+            Assert.True(info.isValid);
+            Assert.Equal(Resources.String_SD_USB_PRINTER_CLSID, USBBlockingUtility.GetEventInfoByID(info.eventInfoID));
+            Assert.Equal(enumEventSeverity.Warning, info.eventSeverity);
         }
 
         [Fact]
