@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Management;
 using System.ServiceProcess;
 using AmtProvHelper;
 using BelteTix.QueryProvider;
@@ -214,7 +215,7 @@ namespace ISBNetworkHealthUtility
                 {
                     continue;
                 }
-                context = CreateContext(info, type == ISBNHUQueryProviderType.AMT);
+                context = CreateContext(info, type);
                 if (provider.IsProviderAvailable(context))
                 {
                     return provider;
@@ -236,7 +237,7 @@ namespace ISBNetworkHealthUtility
             }
         }
 
-        private InventoryQueryContext CreateContext(MachineBaseInfo info, bool bAmt)
+        private InventoryQueryContext CreateContext(MachineBaseInfo info, ISBNHUQueryProviderType type)
         {
             bool bLocal = IsLocalMachine(info);
             InventoryQueryContext context = new InventoryQueryContext();
@@ -246,9 +247,17 @@ namespace ISBNetworkHealthUtility
             context.AddProperty(QueryContextContant.ClientVersion, iSBNetworkHealthUtility.AuthorizationTest.ITDVersion);
             context.AddProperty(QueryContextContant.UserName, m_userName);
             context.AddProperty(QueryContextContant.Password, m_password);
-            if (bAmt)
+            if (type == ISBNHUQueryProviderType.AMT)
             {
                 context.AddProperty(QueryContextContant.AMTSystem, GetAmtSystem(info, bLocal));
+            }
+            else if (type == ISBNHUQueryProviderType.WMI && !bLocal)
+            {
+                // The WMI plug-in reads the remote registry through this scope, with the monitoring account.
+                ConnectionOptions options = new ConnectionOptions();
+                options.Username = m_userName;
+                options.Password = m_password;
+                context.AddProperty(QueryContextContant.RegistryConnection, new ManagementScope("\\\\" + info.hostName + "\\root\\default", options));
             }
             return context;
         }

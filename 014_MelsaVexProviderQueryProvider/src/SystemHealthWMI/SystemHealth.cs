@@ -45,8 +45,9 @@ namespace MelsaVex.Provider.QueryProvider.SystemHealthWMI
         private readonly ManagementScope registryScope;
 
         /// <summary>
-        /// The major version of the host's Windows, known after GetBasicOSInfo; 6 and above keep
-        /// Security Center in SecurityCenter2 and have Windows Backup.
+        /// The major version of the host's Windows, known after GetBasicOSInfo (which the backup
+        /// query runs itself when needed); 6 and above keep Security Center in SecurityCenter2 and
+        /// have Windows Backup.
         /// </summary>
         private int osMajorVersion = 0;
 
@@ -440,6 +441,10 @@ namespace MelsaVex.Provider.QueryProvider.SystemHealthWMI
             info = new SystemBackupInfo();
             info.curDate = DateTime.Now;
             info.events = new ArrayList();
+            if (osMajorVersion == 0)
+            {
+                GetBasicOSInfo();
+            }
             info.isSupported = osMajorVersion >= 6;
             if (!info.isSupported)
             {
