@@ -12,7 +12,6 @@ namespace iSBNetworkHealthUtility
     /// </summary>
     public partial class DialogWmiLogOn : Window
     {
-        private readonly bool m_bFirstLaunchHV;
         private bool m_bOK;
         private bool m_bIncorrectPassword;
         private string m_strUserName;
@@ -22,7 +21,6 @@ namespace iSBNetworkHealthUtility
         {
             InitializeComponent();
             Title = Properties.Resources.String_ProductName;
-            m_bFirstLaunchHV = bFirstLaunchHV;
             checkBoxRemember.IsChecked = ((App)Application.Current).m_bWmiLogonCredentialCached;
             if (bCachedPwdChanged)
             {
@@ -51,12 +49,13 @@ namespace iSBNetworkHealthUtility
         }
 
         /// <summary>
-        /// Closing the dialog in any way hands the outcome to the tray.
+        /// Closing the dialog in any way hands the outcome to the tray; signing in also has it show
+        /// the console from hidden mode.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
-            ((App)Application.Current).GetTrayIcon().OnLogonWinClosed(m_bOK, m_strUserName, m_strPassword, m_bIncorrectPassword, m_bFirstLaunchHV);
+            ((App)Application.Current).GetTrayIcon().OnLogonWinClosed(m_bOK, m_strUserName, m_strPassword, m_bIncorrectPassword, m_bOK);
         }
     }
 }
