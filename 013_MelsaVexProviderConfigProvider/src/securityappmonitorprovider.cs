@@ -895,7 +895,10 @@ namespace MelsaVex.Provider.ConfigProvider
         do
         {
           self.ProcessList = Process.GetProcesses();
-          self.ReadSetting();
+          lock (self._lockObj)
+          {
+            self.ReadSetting();
+          }
           if (IsAmtConnented())
           {
             self.InitialWatchdog();
