@@ -15,8 +15,9 @@ namespace MelsaVex.Provider.ConfigProvider
 {
     /// <summary>
     /// USB blocking provider: reads and writes the block policy of the USB-blocking driver. The
-    /// service initializes it as master (the driver monitors and refused devices are logged to
-    /// USBLog.xml); the console and the provisioning wizard use it as slave, for the policy only.
+    /// service and the tray's balloon handler initialize it as master (the driver monitors and refused
+    /// devices are logged to USBLog.xml); the console and the provisioning wizard use it as slave,
+    /// for the policy only.
     /// </summary>
     public class IntelUSBProvider : BaseProvider
     {
