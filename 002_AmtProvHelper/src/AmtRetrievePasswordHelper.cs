@@ -302,6 +302,7 @@ namespace AmtProvHelper
         /// </summary>
         public bool Start(string answer1, string answer2, string answer3)
         {
+            this.Quit = false;
             this.State = enumAmtRetrievePasswordState.notStarted;
             this.Error = enumAmtRetrievePasswordError.ok;
 
@@ -348,6 +349,7 @@ namespace AmtProvHelper
         /// </summary>
         public bool StartRetrieveITDBlob()
         {
+            this.Quit = false;
             this.State = enumAmtRetrievePasswordState.notStarted;
             this.Error = enumAmtRetrievePasswordError.ok;
 
