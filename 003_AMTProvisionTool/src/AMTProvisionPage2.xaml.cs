@@ -242,6 +242,12 @@ namespace AMTProvisionTool
             // This clears the old entries, including the "updating" placeholder and the trailing
             // layout item.
             m_USBDriveCollection.Clear();
+            // The old buttons are gone, so the selection is dropped with them.
+            m_btnSelectedUSBDrive = null;
+            if (Active)
+            {
+                Wizard.NextButton.IsEnabled = false;
+            }
             if (list.Count == 0)
             {
                 // when empty
@@ -333,7 +339,7 @@ namespace AMTProvisionTool
                 // Clear the listbox while waiting for the second tick
                 m_USBDriveCollection.Clear();
                 m_USBDriveCollection.Add(new USBDriveItem(AMTProvisionTool.Properties.Resources.strUpdate,
-                    String.Empty, String.Empty, true, true, null));
+                    String.Empty, String.Empty, false, true, null));
                 m_bWaitAnotherTick = false;
             }
             else
@@ -524,6 +530,7 @@ namespace AMTProvisionTool
                 Wizard.CancelButton.IsEnabled = true;
                 Wizard.NextButton.Focus();
                 item.USBStatusProperty = m_oldStatus;
+                m_timer.Start();
 
                 // Abort;
                 return;
@@ -572,6 +579,7 @@ namespace AMTProvisionTool
             Wizard.CancelButton.IsEnabled = true;
             Wizard.NextButton.Focus();
             item.USBStatusProperty = m_oldStatus;
+            m_timer.Start();
 
             if (bSuccess)
             {
@@ -685,6 +693,8 @@ namespace AMTProvisionTool
             Wizard.NextButton.IsEnabled = false;
             Wizard.BackButton.IsEnabled = false;
             Wizard.CancelButton.IsEnabled = false;
+            // The list is not rebuilt while formatting; OnUpdateUI restarts the timer.
+            m_timer.Stop();
 
             // caching original Status for restoring
             m_oldStatus = item.USBStatusProperty;
