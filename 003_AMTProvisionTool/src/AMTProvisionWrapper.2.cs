@@ -174,6 +174,12 @@ namespace AMTProvisionTool
                 return false;
             }
 
+            // No PID/PPS here means the not-started path has already run and succeeded.
+            if (m_params.PidPps == null)
+            {
+                return true;
+            }
+
             HeciMeInfo.ProvisioningStateEnum provisionState = amtInfo.provState;
             bool legacyMode = amtInfo.provMode.LegacyMode; //AMT-related. If (legacyMode), don't do anything
             MeProvisioningMode.ProvisioningModeEnum provisionMode = amtInfo.provMode.ProvisioningMode;
