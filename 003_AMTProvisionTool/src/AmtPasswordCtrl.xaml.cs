@@ -379,11 +379,11 @@ public partial class AmtPasswordCtrl : UserControl
         /// </summary>
         private void password_PasswordChanged(object sender, RoutedEventArgs e)
         {
-            if (password.Password.Length >= 16)
+            if (m_ttMaxLength != null && password.Password.Length >= 16)
             {
                 ShowToolTip(AmtPasswordCtrlToolTipType.maxLength, true);
             }
-            else if(m_ttMaxLength.IsOpen )
+            else if(m_ttMaxLength != null && m_ttMaxLength.IsOpen )
             {
                 ShowToolTip(AmtPasswordCtrlToolTipType.maxLength, false);
             }
