@@ -51,9 +51,8 @@ namespace AMTProvisionTool
 
         static public bool AmtEnabled
         {
-            // This reads the cached field directly. It is null until AmtInfo has been read or
-            // assigned at least once.
-            get { return _amtInfo.bEnabled; }
+            // This reads through AmtInfo, which loads the firmware info on first use.
+            get { return AmtInfo.bEnabled; }
         }
 
         static public AmtProvisionWrapper Init(APWrapperFactory.APWrapperType type)
