@@ -122,30 +122,33 @@ namespace AMTProvisionTool
             string vendor, string application,
             string blockname, Guid guid, int blockSize, bool hidden)
         {
-            // Whether found or newly added, the enterprise is kept in m_enterprise, so RollBack
-            // removes it even if it existed before this call.
-            m_enterprise = GetEnterprise(enterprise);
-            if (m_enterprise == null)
+            // Only a newly added enterprise is kept in m_enterprise, so RollBack does not
+            // remove one that existed before this call, nor the application GetBlock located.
+            AmtEnterprise existingEnterprise = GetEnterprise(enterprise);
+            m_enterprise = null;
+            m_application = null;
+            if (existingEnterprise == null)
             {
                 m_enterprise = this.m_storage.AddEnterpriseEntry(enterprise);
             }
-            if (m_enterprise == null)
+            if (existingEnterprise == null && m_enterprise == null)
             {
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info,
                     "StorageWrapper",
                     "fail to add enterprise entry in 3PDS");
                 return null;
             }
-            m_storageAlloc = GetStorageAlloc(vendor, application);
-            if (m_storageAlloc == null)
+            AmtStorageAlloc existingAlloc = GetStorageAlloc(vendor, application);
+            m_storageAlloc = null;
+            if (existingAlloc == null)
             {
                 // Newly added allocations are requested with a fixed size of 0x30000 (196608).
-                // Like the enterprise, a reused allocation is still removed by RollBack.
+                // Like the enterprise, a reused allocation is not removed by RollBack.
                 m_storageAlloc =  m_storage.AddStorageFpaclEntry(
                     vendor, application,
                     0x30000u);
             }
-            if (m_storageAlloc == null)
+            if (existingAlloc == null && m_storageAlloc == null)
             {
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info,
                     "StorageWrapper",
@@ -193,9 +196,8 @@ namespace AMTProvisionTool
         }
 
         /// <summary>
-        /// Sets m_application, which RollBack will then remove. If no block matches, m_block keeps
-        /// its previous value rather than becoming null, so the result may be a block from an
-        /// earlier call.
+        /// Sets m_application, which RollBack will then remove. If no block matches, m_block
+        /// becomes null, so the result is never a block from an earlier call.
         /// </summary>
         public AmtStorageBlock GetBlock(string enterprise,
             string vendor, string application, string blockname)
@@ -208,6 +210,7 @@ namespace AMTProvisionTool
                     "No block in 3PDS");
                 return null;
             }
+            m_block = null;
             AmtStorageBlock[] blocks = m_storage.GetStorageBlocks(m_application);
             if (blocks == null || blocks.Length == 0)
             {

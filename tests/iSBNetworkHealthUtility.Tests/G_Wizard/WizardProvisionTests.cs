@@ -104,6 +104,45 @@ namespace iSBNetworkHealthUtility.Tests.Wizard
             Assert.Equal(4, d.Agents.Count);
         }
 
+        // Another installation's enterprise, allocation and block fill the 3PDS: storing the admin
+        // password fails, and its rollback leaves what was there before.
+        [Fact]
+        public void AFailedAdminPasswordStoreKeepsTheStorageThatWasThereBefore()
+        {
+            const string mebx = "Ne3w!Pass";
+            AmtDevice d = NewDevice("5.0", HeciMeInfo.ProvisioningStateEnum.PreProvisioned, "Q45");
+            d.AdminPassword = mebx;
+            ReflectorSeekerWrapper.SetRegisteredReflector("127.0.0.1", 16992, true);
+            new APSettings().AmtIp = "127.0.0.1";
+            CommonDef.AmtWiredNicSettings.Refresh();
+            using (AmtSystem amt = new AmtSystem("127.0.0.1", 16992, "admin", mebx, false, false))
+            {
+                amt.Connect();
+                amt.Storage.AddEnterpriseEntry("Intel");
+                amt.Storage.AddStorageFpaclEntry("Ssg", "ITDirector", 0x1000u);
+                AmtStorageBlock other;
+                amt.Storage.AllocateBlock("Intel", "Ssg", "ITDirector", Guid.NewGuid(), "ITD", 0x1000u, out other);
+            }
+
+            AmtProvisionWrapper wrapper = AmtProvisionWrapper.Init(APWrapperFactory.APWrapperType.normal);
+            wrapper.m_params.SetITDAccountPasswordInMem("Itd!Pass1");
+            wrapper.m_params.MePassword = mebx;
+            wrapper.m_params.AdminPassword = mebx;
+            wrapper.m_params.Amt3PDSPassword = AmtProvUtility.Generate3PDSPassword("school", "maiden", "1950");
+
+            RunToEnd(wrapper);
+
+            Assert.Equal(enumTaskError.storeMepasswordErr, wrapper.TaskError);
+            Assert.Single(d.Enterprises);
+            Assert.Single(d.Allocations);
+            using (AmtSystem amt = new AmtSystem("127.0.0.1", 16992, "admin", mebx, false, false))
+            {
+                amt.Connect();
+                AmtApplication app = amt.Storage.LocateApplication("Intel", "Ssg", "ITDirector");
+                Assert.Equal("ITD", amt.Storage.GetStorageBlocks(app).Single().Name);
+            }
+        }
+
         [Fact]
         public void PhaseTwoTaskListProvisionsTheDevice()
         {
