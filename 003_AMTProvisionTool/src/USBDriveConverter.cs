@@ -24,7 +24,7 @@ namespace AMTProvisionTool
             {
                 // Notify only when the value really changes, so bound views are not refreshed for
                 // repeated assignments.
-                if (!this.m_strUSBLable.Equals(value))
+                if (!string.Equals(this.m_strUSBLable, value))
                 {
                     this.m_strUSBLable = value;
                     // The name passed must match the property name exactly, or bindings on it will
@@ -38,7 +38,7 @@ namespace AMTProvisionTool
             get { return m_strUSBSize; }
             set
             {
-                if (!this.m_strUSBSize.Equals(value))
+                if (!string.Equals(this.m_strUSBSize, value))
                 {
                     this.m_strUSBSize = value;
                     this.OnPropertyChanged("USBSizeProperty");
@@ -50,7 +50,7 @@ namespace AMTProvisionTool
             get { return m_strUSBStatus; }
             set
             {
-                if (!this.m_strUSBStatus.Equals(value))
+                if (!string.Equals(this.m_strUSBStatus, value))
                 {
                     this.m_strUSBStatus = value;
                     this.OnPropertyChanged("USBStatusProperty");
@@ -88,7 +88,7 @@ namespace AMTProvisionTool
             {
                 // Comparison uses the drive object's own Equals, which for most types is reference
                 // identity.
-                if (!this.m_objUSBDrive.Equals(value))
+                if (!object.Equals(this.m_objUSBDrive, value))
                 {
                     this.m_objUSBDrive = value;
                     this.OnPropertyChanged("USBDriveProperty");
