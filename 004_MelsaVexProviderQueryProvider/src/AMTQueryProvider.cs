@@ -23,12 +23,13 @@ namespace MelsaVex.Provider.QueryProvider
 
         public override bool IsSupport(string inventoryType)
         {
-            // General info is listed by EnumerateInventoryTypes but not accepted here.
+            // General info is listed by EnumerateInventoryTypes and accepted here.
             return (inventoryType == InventoryTypeConstant.AMTHardwareAsset) ||
                    (inventoryType == InventoryTypeConstant.AMTEventLog) ||
                    (inventoryType == InventoryTypeConstant.AMTWatchDogAgent) ||
                    (inventoryType == InventoryTypeConstant.AMTSystem) ||
-                   (inventoryType == InventoryTypeConstant.AMT3PDS);
+                   (inventoryType == InventoryTypeConstant.AMT3PDS) ||
+                   (inventoryType == InventoryTypeConstant.AMTGeneralInfo);
         }
 
         public override bool IsProviderAvailable(BelteTix.QueryProvider.InventoryQueryContext context)
