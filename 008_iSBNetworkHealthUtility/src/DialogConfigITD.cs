@@ -653,14 +653,20 @@ namespace iSBNetworkHealthUtility
 
         /// <summary>
         /// Polls for managed devices until one is found, the user cancels, or about 30 seconds
-        /// pass. Each exit path posts exactly one UI callback, except cancel, which posts none and
-        /// leaves the UI to CancelPasswordChange and the other callbacks.
+        /// pass. Each exit path posts exactly one UI callback, including cancel, whose callback
+        /// returns the dialog to the first input panel.
         /// </summary>
         public void FindReflectorProc()
         {
             m_dtSyncAmtPwdStartDateTime = DateTime.Now;
-            while (!m_bCanceledByUser)
+            while (true)
             {
+                if (m_bCanceledByUser)
+                {
+                    ChangedPassowrdFinishedOnUIThread delgCancel = new ChangedPassowrdFinishedOnUIThread(ChangedPassowrdFinishedOnUIThreadProc);
+                    this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, delgCancel, enumAmtProvError.userCancel);
+                    break;
+                }
                 #region Check timeout
                 try
                 {
