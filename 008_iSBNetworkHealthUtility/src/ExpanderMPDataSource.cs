@@ -49,7 +49,7 @@ namespace iSBNetworkHealthUtility
             }
             set
             {
-                if( m_strHeaderKeyInfo.Equals(value) != true)
+                if( string.Equals(m_strHeaderKeyInfo, value) != true)
                 {
                     m_strHeaderKeyInfo = value;
                     this.OnPropertyChanged("HeaderKeyInfoProperty");
