@@ -45,6 +45,10 @@ namespace FenriTro {
             } else {
                 EncBlob = "";
             }
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(ptrStr);
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(ptrStr2);
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(ptrStr3);
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(ptrStr4);
             return rslt;
         }
         
@@ -91,6 +95,10 @@ namespace FenriTro {
                 password = "wrong";
                 username = password;
             }
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(ptrstr1);
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(ptrstr2);
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(ptrstr3);
+            System.Runtime.InteropServices.Marshal.ZeroFreeBSTR(ptrstr4);
             
             return rslt;
         }
