@@ -335,7 +335,7 @@ namespace MelsaVex.Provider.ConfigProvider
       try
       {
         string version = context.GetProperty(ConfigureContextConstant.ClientVersion) as string;
-        int ret = string.Compare(version, "1.5", StringComparison.OrdinalIgnoreCase);
+        int ret = (version == null) ? -1 : new Version(version).CompareTo(new Version(1, 5));
         if (ret < 0)
         {
           verified = false;
@@ -837,12 +837,14 @@ namespace MelsaVex.Provider.ConfigProvider
       {
         string[] imageNameArray = value.Split( new char[]{','} );
         int match = 0;
+        bool[] found = new bool[imageNameArray.Length];
         foreach (Process process in _processList)
         {
-          foreach (string item in imageNameArray)
+          for (int i = 0; i < imageNameArray.Length; i++)
           {
-            if (string.Compare(process.ProcessName, item, StringComparison.OrdinalIgnoreCase) == 0)
+            if (!found[i] && string.Compare(process.ProcessName, imageNameArray[i], StringComparison.OrdinalIgnoreCase) == 0)
             {
+              found[i] = true;
               match++;
             }
           }
