@@ -181,9 +181,9 @@ namespace MelsaVex.Provider.QueryProvider.SysRegistry
                                 }
                                 else
                                 {
-                                    // MULTI_STRING also lands here, but its sValue is an array, so
-                                    // ToString gives the array type name rather than the strings.
-                                    retString = outParam["sValue"].ToString();
+                                    // MULTI_STRING also lands here; its sValue is an array, so its
+                                    // strings are joined with ','.
+                                    retString = outParam["sValue"] is string[] ? string.Join(",", (string[])outParam["sValue"]) : outParam["sValue"].ToString();
 
                                 }
                             }
@@ -252,7 +252,7 @@ namespace MelsaVex.Provider.QueryProvider.SysRegistry
 
                     // The return object is not checked, so a failed write on the remote side is
                     // not reported.
-                    ManagementBaseObject outParam = mClass.InvokeMethod(nType, inParam, null);
+                    ManagementBaseObject outParam = mClass.InvokeMethod(nType, inParam, invkoptions);
 
 
                 }
