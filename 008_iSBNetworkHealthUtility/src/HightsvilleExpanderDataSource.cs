@@ -52,7 +52,7 @@ namespace iSBNetworkHealthUtility
         {
             set
             {
-                if (!this.m_strHeaderKeyInfo.Equals(value))
+                if (!string.Equals(this.m_strHeaderKeyInfo, value))
                 {
                     this.m_strHeaderKeyInfo = value;
                     this.OnPropertyChanged("HeaderKeyInfoProperty");

@@ -311,7 +311,7 @@ namespace iSBNetworkHealthUtility
             get { return m_strHeaderKeyInfo; }
             set
             {
-                if (!m_strHeaderKeyInfo.Equals(value))
+                if (!string.Equals(m_strHeaderKeyInfo, value))
                 {
                     m_strHeaderKeyInfo = value;
                     this.OnPropertyChanged("HeaderKeyInfoProperty");
