@@ -120,12 +120,12 @@ namespace iSBNetworkHealthUtility
             // otherwise it goes straight to entering the new password.
             if (m_bRequireAmtAdminPwd)
             {
-                UpdateButtons(Convert.ToInt32((int)(enumButtons.Back | enumButtons.ChangePassword | enumButtons.Next | enumButtons.Cancel)), enumButtons.Next);
+                UpdateButtons((int)(enumButtons.Back | enumButtons.ChangePassword | enumButtons.Next | enumButtons.Cancel), enumButtons.Next);
                 SwitchToPanel(enumPanels.AmtPasswordPanel);
             }
             else
             {
-                UpdateButtons(Convert.ToInt32((int)(enumButtons.ChangePassword | enumButtons.Cancel)), enumButtons.ChangePassword);
+                UpdateButtons((int)(enumButtons.ChangePassword | enumButtons.Cancel), enumButtons.ChangePassword);
                 SwitchToPanel(enumPanels.WmiPasswordPanel);
             }
 
@@ -211,7 +211,7 @@ namespace iSBNetworkHealthUtility
         {
             if (enumPanels.AmtPasswordPanel == m_eCurPanels)
             {
-                EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Next)), bAllInputsValid);
+                EnableDisableButtons((int)enumButtons.Next, bAllInputsValid);
             }
         }
 
@@ -229,12 +229,12 @@ namespace iSBNetworkHealthUtility
         /// </summary>
         private void UpdateButtons(int nButtonMask, enumButtons eFocusedButton)
         {
-            BackButton.Visibility = (((nButtonMask & Convert.ToInt32((int)enumButtons.Back)) == Convert.ToInt32((int)enumButtons.Back)) ? Visibility.Visible : Visibility.Collapsed);
-            ChangePasswordButton.Visibility = (((nButtonMask & Convert.ToInt32((int)enumButtons.ChangePassword)) == Convert.ToInt32((int)enumButtons.ChangePassword)) ? Visibility.Visible : Visibility.Collapsed);
-            NextButton.Visibility = (((nButtonMask & Convert.ToInt32((int)enumButtons.Next)) == Convert.ToInt32((int)enumButtons.Next)) ? Visibility.Visible : Visibility.Collapsed);
-            RetryButton.Visibility = (((nButtonMask & Convert.ToInt32((int)enumButtons.Retry)) == Convert.ToInt32((int)enumButtons.Retry)) ? Visibility.Visible : Visibility.Collapsed);
-            CancelButton.Visibility = (((nButtonMask & Convert.ToInt32((int)enumButtons.Cancel)) == Convert.ToInt32((int)enumButtons.Cancel)) ? Visibility.Visible : Visibility.Collapsed);
-            OKButton.Visibility = (((nButtonMask & Convert.ToInt32((int)enumButtons.OK)) == Convert.ToInt32((int)enumButtons.OK)) ? Visibility.Visible : Visibility.Collapsed);
+            BackButton.Visibility = (((nButtonMask & (int)enumButtons.Back) == (int)enumButtons.Back) ? Visibility.Visible : Visibility.Collapsed);
+            ChangePasswordButton.Visibility = (((nButtonMask & (int)enumButtons.ChangePassword) == (int)enumButtons.ChangePassword) ? Visibility.Visible : Visibility.Collapsed);
+            NextButton.Visibility = (((nButtonMask & (int)enumButtons.Next) == (int)enumButtons.Next) ? Visibility.Visible : Visibility.Collapsed);
+            RetryButton.Visibility = (((nButtonMask & (int)enumButtons.Retry) == (int)enumButtons.Retry) ? Visibility.Visible : Visibility.Collapsed);
+            CancelButton.Visibility = (((nButtonMask & (int)enumButtons.Cancel) == (int)enumButtons.Cancel) ? Visibility.Visible : Visibility.Collapsed);
+            OKButton.Visibility = (((nButtonMask & (int)enumButtons.OK) == (int)enumButtons.OK) ? Visibility.Visible : Visibility.Collapsed);
             if ((Visibility.Visible == BackButton.Visibility) && (enumButtons.Back == eFocusedButton))
             {
                 BackButton.Focus();
@@ -263,27 +263,27 @@ namespace iSBNetworkHealthUtility
 
         private void EnableDisableButtons(int nButtonMask, bool bEnable)
         {
-            if ((nButtonMask & Convert.ToInt32((int)enumButtons.Back)) == Convert.ToInt32((int)enumButtons.Back))
+            if ((nButtonMask & (int)enumButtons.Back) == (int)enumButtons.Back)
             {
                 BackButton.IsEnabled = bEnable;
             }
-            if ((nButtonMask & Convert.ToInt32((int)enumButtons.ChangePassword)) == Convert.ToInt32((int)enumButtons.ChangePassword))
+            if ((nButtonMask & (int)enumButtons.ChangePassword) == (int)enumButtons.ChangePassword)
             {
                 ChangePasswordButton.IsEnabled = bEnable;
             }
-            if ((nButtonMask & Convert.ToInt32((int)enumButtons.Next)) == Convert.ToInt32((int)enumButtons.Next))
+            if ((nButtonMask & (int)enumButtons.Next) == (int)enumButtons.Next)
             {
                 NextButton.IsEnabled = bEnable;
             }
-            if ((nButtonMask & Convert.ToInt32((int)enumButtons.Retry)) == Convert.ToInt32((int)enumButtons.Retry))
+            if ((nButtonMask & (int)enumButtons.Retry) == (int)enumButtons.Retry)
             {
                 RetryButton.IsEnabled = bEnable;
             }
-            if ((nButtonMask & Convert.ToInt32((int)enumButtons.Cancel)) == Convert.ToInt32((int)enumButtons.Cancel))
+            if ((nButtonMask & (int)enumButtons.Cancel) == (int)enumButtons.Cancel)
             {
                 CancelButton.IsEnabled = bEnable;
             }
-            if ((nButtonMask & Convert.ToInt32((int)enumButtons.OK)) == Convert.ToInt32((int)enumButtons.OK))
+            if ((nButtonMask & (int)enumButtons.OK) == (int)enumButtons.OK)
             {
                 OKButton.IsEnabled = bEnable;
             }
@@ -310,13 +310,13 @@ namespace iSBNetworkHealthUtility
                     // and Change Password stay disabled until the next panel.
                     if (m_bRequireAmtAdminPwd)
                     {
-                        EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Next)), SecurityQuestionGrid.IsAllInputValid());
-                        EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Cancel)), true);
-                        EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Back | enumButtons.ChangePassword)), false);
+                        EnableDisableButtons((int)enumButtons.Next, SecurityQuestionGrid.IsAllInputValid());
+                        EnableDisableButtons((int)enumButtons.Cancel, true);
+                        EnableDisableButtons((int)(enumButtons.Back | enumButtons.ChangePassword), false);
                     }
                     else
                     {
-                        EnableDisableButtons(Convert.ToInt32((int)(enumButtons.ChangePassword | enumButtons.Cancel)), true);
+                        EnableDisableButtons((int)(enumButtons.ChangePassword | enumButtons.Cancel), true);
                     }
                     InitializeProgressBar(false);
                     SecurityQuestionGrid.AnswerTextBox1.Focus();
@@ -326,9 +326,9 @@ namespace iSBNetworkHealthUtility
                     ChangingPasswordPanel.Visibility = Visibility.Collapsed;
                     ResultPanel.Visibility = Visibility.Collapsed;
                     WmiEditPasswordPanel.Visibility = Visibility.Visible;
-                    EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Back | enumButtons.Cancel)), true);
-                    EnableDisableButtons(Convert.ToInt32((int)(enumButtons.ChangePassword)), IsAllInputValidOnWmiPasswordPanel());
-                    EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Next)), false);
+                    EnableDisableButtons((int)(enumButtons.Back | enumButtons.Cancel), true);
+                    EnableDisableButtons((int)enumButtons.ChangePassword, IsAllInputValidOnWmiPasswordPanel());
+                    EnableDisableButtons((int)enumButtons.Next, false);
                     InitializeProgressBar(false);
                     passwordBox.Focus();
                     break;
@@ -337,8 +337,8 @@ namespace iSBNetworkHealthUtility
                     AmtAdminPasswordPanel.Visibility = Visibility.Collapsed;
                     ResultPanel.Visibility = Visibility.Collapsed;
                     ChangingPasswordPanel.Visibility = Visibility.Visible;
-                    EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Cancel)), true);
-                    EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Back | enumButtons.ChangePassword | enumButtons.Next)), false);
+                    EnableDisableButtons((int)enumButtons.Cancel, true);
+                    EnableDisableButtons((int)(enumButtons.Back | enumButtons.ChangePassword | enumButtons.Next), false);
                     InitializeProgressBar(true);
                     CancelButton.Focus();
                     break;
@@ -401,28 +401,28 @@ namespace iSBNetworkHealthUtility
         {
             m_strPassword = passwordBox.Password;
             CheckPassword();
-            EnableDisableButtons(Convert.ToInt32((int)(enumButtons.ChangePassword)), IsAllInputValidOnWmiPasswordPanel());
+            EnableDisableButtons((int)enumButtons.ChangePassword, IsAllInputValidOnWmiPasswordPanel());
         }
 
         private void confirmPasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
         {
             m_strConfirmPassword = confirmPasswordBox.Password;
             CheckPassword();
-            EnableDisableButtons(Convert.ToInt32((int)(enumButtons.ChangePassword)), IsAllInputValidOnWmiPasswordPanel());
+            EnableDisableButtons((int)enumButtons.ChangePassword, IsAllInputValidOnWmiPasswordPanel());
         }
 
         private void textPlainTextPassword_TextChanged(object sender, TextChangedEventArgs e)
         {
             m_strPassword = textPlainTextPassword.Text;
             CheckPassword();
-            EnableDisableButtons(Convert.ToInt32((int)(enumButtons.ChangePassword)), IsAllInputValidOnWmiPasswordPanel());
+            EnableDisableButtons((int)enumButtons.ChangePassword, IsAllInputValidOnWmiPasswordPanel());
         }
 
         private void textPlainTextConfirmPassword_TextChanged(object sender, TextChangedEventArgs e)
         {
             m_strConfirmPassword = textPlainTextConfirmPassword.Text;
             CheckPassword();
-            EnableDisableButtons(Convert.ToInt32((int)(enumButtons.ChangePassword)), IsAllInputValidOnWmiPasswordPanel());
+            EnableDisableButtons((int)enumButtons.ChangePassword, IsAllInputValidOnWmiPasswordPanel());
         }
 
         /// <summary>
@@ -480,12 +480,12 @@ namespace iSBNetworkHealthUtility
         {
             if (m_bRequireAmtAdminPwd)
             {
-                UpdateButtons(Convert.ToInt32((int)(enumButtons.Back | enumButtons.ChangePassword | enumButtons.Next | enumButtons.Cancel)), enumButtons.Next);
+                UpdateButtons((int)(enumButtons.Back | enumButtons.ChangePassword | enumButtons.Next | enumButtons.Cancel), enumButtons.Next);
                 SwitchToPanel(enumPanels.AmtPasswordPanel);
             }
             else
             {
-                UpdateButtons(Convert.ToInt32((int)(enumButtons.ChangePassword | enumButtons.Cancel)), enumButtons.ChangePassword);
+                UpdateButtons((int)(enumButtons.ChangePassword | enumButtons.Cancel), enumButtons.ChangePassword);
                 SwitchToPanel(enumPanels.WmiPasswordPanel);
             }
 
@@ -524,8 +524,8 @@ namespace iSBNetworkHealthUtility
                     ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Error, "UI - Change Password", "Failed to start retrieving AMT password: {0}", m_RetrievePwdHelper.Error.ToString());
                     ChangePasswordResultInfo.Text = string.Format(Properties.Resources.String_Dlg_ChangeWmiPwd_GeneralFailure, Properties.Resources.String_ProductName);
                     SwitchToPanel(enumPanels.ResultPanel);
-                    EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Retry | enumButtons.Cancel)), true);
-                    UpdateButtons(Convert.ToInt32((int)(enumButtons.Retry | enumButtons.Cancel)), enumButtons.Retry);
+                    EnableDisableButtons((int)(enumButtons.Retry | enumButtons.Cancel), true);
+                    UpdateButtons((int)(enumButtons.Retry | enumButtons.Cancel), enumButtons.Retry);
                     return;
                 }
 
@@ -571,8 +571,8 @@ namespace iSBNetworkHealthUtility
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Error, "UI - Change Password", "Failed to start changing password: {0}", m_ChangePwdHelper.Error.ToString());
                 ChangePasswordResultInfo.Text = string.Format(Properties.Resources.String_Dlg_ChangeWmiPwd_GeneralFailure, Properties.Resources.String_ProductName);
                 SwitchToPanel(enumPanels.ResultPanel);
-                EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Retry | enumButtons.Cancel)), true);
-                UpdateButtons(Convert.ToInt32((int)(enumButtons.Retry | enumButtons.Cancel)), enumButtons.Retry);
+                EnableDisableButtons((int)(enumButtons.Retry | enumButtons.Cancel), true);
+                UpdateButtons((int)(enumButtons.Retry | enumButtons.Cancel), enumButtons.Retry);
                 return;
             }
 
@@ -646,8 +646,8 @@ namespace iSBNetworkHealthUtility
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info, "UI - Change Password", "RetrievePassowrdFinishedOnUIThreadProc -- Failed: {0}", eAmtRetrievePasswordError.ToString());
                 ChangePasswordResultInfo.Text = string.Format(Properties.Resources.String_Dlg_ChangeWmiPwd_GeneralFailure, Properties.Resources.String_ProductName);
                 SwitchToPanel(enumPanels.ResultPanel);
-                EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Retry | enumButtons.Cancel)), true);
-                UpdateButtons(Convert.ToInt32((int)(enumButtons.Retry | enumButtons.Cancel)), enumButtons.Retry);
+                EnableDisableButtons((int)(enumButtons.Retry | enumButtons.Cancel), true);
+                UpdateButtons((int)(enumButtons.Retry | enumButtons.Cancel), enumButtons.Retry);
             }
         }
 
@@ -758,12 +758,12 @@ namespace iSBNetworkHealthUtility
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info, "UI - Change Password", "ChangedPassowrdFinishedOnUIThreadProc -- {0}", "Canceled by user");
                 if (m_bRequireAmtAdminPwd)
                 {
-                    UpdateButtons(Convert.ToInt32((int)(enumButtons.Back | enumButtons.ChangePassword | enumButtons.Next | enumButtons.Cancel)), enumButtons.Next);
+                    UpdateButtons((int)(enumButtons.Back | enumButtons.ChangePassword | enumButtons.Next | enumButtons.Cancel), enumButtons.Next);
                     SwitchToPanel(enumPanels.AmtPasswordPanel);
                 }
                 else
                 {
-                    UpdateButtons(Convert.ToInt32((int)(enumButtons.ChangePassword | enumButtons.Cancel)), enumButtons.ChangePassword);
+                    UpdateButtons((int)(enumButtons.ChangePassword | enumButtons.Cancel), enumButtons.ChangePassword);
                     SwitchToPanel(enumPanels.WmiPasswordPanel);
                 }
                 return;
@@ -774,8 +774,8 @@ namespace iSBNetworkHealthUtility
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info, "UI - Change Password", "ChangedPassowrdFinishedOnUIThreadProc -- {0}", "Successful");
                 ChangePasswordResultInfo.Text = string.Format(Properties.Resources.String_Dlg_ChangeWmiPwd_Success, Properties.Resources.String_ProductName);
                 SwitchToPanel(enumPanels.ResultPanel);
-                EnableDisableButtons(Convert.ToInt32((int)(enumButtons.OK)), true);
-                UpdateButtons(Convert.ToInt32((int)(enumButtons.OK)), enumButtons.OK);
+                EnableDisableButtons((int)enumButtons.OK, true);
+                UpdateButtons((int)enumButtons.OK, enumButtons.OK);
                 m_bPwdChangedSuccessfully = true;
             }
             else
@@ -783,8 +783,8 @@ namespace iSBNetworkHealthUtility
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info, "UI - Change Password", "ChangedPassowrdFinishedOnUIThreadProc -- Failed: {0}", eAmtProvError.ToString());
                 ChangePasswordResultInfo.Text = string.Format(Properties.Resources.String_Dlg_ChangeWmiPwd_GeneralFailure, Properties.Resources.String_ProductName);
                 SwitchToPanel(enumPanels.ResultPanel);
-                EnableDisableButtons(Convert.ToInt32((int)(enumButtons.Retry | enumButtons.Cancel)), true);
-                UpdateButtons(Convert.ToInt32((int)(enumButtons.Retry | enumButtons.Cancel)), enumButtons.Retry);
+                EnableDisableButtons((int)(enumButtons.Retry | enumButtons.Cancel), true);
+                UpdateButtons((int)(enumButtons.Retry | enumButtons.Cancel), enumButtons.Retry);
             }
         }
 
