@@ -7,8 +7,8 @@ namespace AMTProvisionTool
 {
     /// <summary>
     /// Holds at most one enterprise, storage allocation, application and block at a time, so that
-    /// RollBack can undo whatever the last CreateBlock or GetBlock reached. A second call
-    /// overwrites these fields, and only the latest set is rolled back.
+    /// RollBack can undo the block the last CreateBlock or GetBlock reached and what CreateBlock
+    /// added. A second call overwrites these fields, and only the latest set is rolled back.
     /// </summary>
     internal class StorageWrapper
     {
@@ -123,7 +123,7 @@ namespace AMTProvisionTool
             string blockname, Guid guid, int blockSize, bool hidden)
         {
             // Only a newly added enterprise is kept in m_enterprise, so RollBack does not
-            // remove one that existed before this call, nor the application GetBlock located.
+            // remove one that existed before this call.
             AmtEnterprise existingEnterprise = GetEnterprise(enterprise);
             m_enterprise = null;
             m_application = null;
@@ -196,14 +196,14 @@ namespace AMTProvisionTool
         }
 
         /// <summary>
-        /// Sets m_application, which RollBack will then remove. If no block matches, m_block
+        /// The application is only looked up, so RollBack leaves it. If no block matches, m_block
         /// becomes null, so the result is never a block from an earlier call.
         /// </summary>
         public AmtStorageBlock GetBlock(string enterprise,
             string vendor, string application, string blockname)
         {
-            m_application = m_storage.LocateApplication(enterprise, vendor, application);
-            if (m_application == null)
+            AmtApplication app = m_storage.LocateApplication(enterprise, vendor, application);
+            if (app == null)
             {
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info,
                     "StorageWrapper",
@@ -211,7 +211,7 @@ namespace AMTProvisionTool
                 return null;
             }
             m_block = null;
-            AmtStorageBlock[] blocks = m_storage.GetStorageBlocks(m_application);
+            AmtStorageBlock[] blocks = m_storage.GetStorageBlocks(app);
             if (blocks == null || blocks.Length == 0)
             {
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.Info,

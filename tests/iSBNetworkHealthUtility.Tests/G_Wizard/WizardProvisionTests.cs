@@ -104,10 +104,13 @@ namespace iSBNetworkHealthUtility.Tests.Wizard
             Assert.Equal(4, d.Agents.Count);
         }
 
-        // Another installation's enterprise, allocation and block fill the 3PDS: storing the admin
-        // password fails, and its rollback leaves what was there before.
-        [Fact]
-        public void AFailedAdminPasswordStoreKeepsTheStorageThatWasThereBefore()
+        // Another installation's enterprise, allocation and block fill the 3PDS, or an earlier MEBx
+        // block is too small for the blob: storing the admin password fails, and its rollback
+        // leaves the other program's storage.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AFailedAdminPasswordStoreKeepsTheStorageThatWasThereBefore(bool smallMebxBlock)
         {
             const string mebx = "Ne3w!Pass";
             AmtDevice d = NewDevice("5.0", HeciMeInfo.ProvisioningStateEnum.PreProvisioned, "Q45");
@@ -121,7 +124,11 @@ namespace iSBNetworkHealthUtility.Tests.Wizard
                 amt.Storage.AddEnterpriseEntry("Intel");
                 amt.Storage.AddStorageFpaclEntry("Ssg", "ITDirector", 0x1000u);
                 AmtStorageBlock other;
-                amt.Storage.AllocateBlock("Intel", "Ssg", "ITDirector", Guid.NewGuid(), "ITD", 0x1000u, out other);
+                amt.Storage.AllocateBlock("Intel", "Ssg", "ITDirector", Guid.NewGuid(), "ITD", smallMebxBlock ? 0xF00u : 0x1000u, out other);
+                if (smallMebxBlock)
+                {
+                    amt.Storage.AllocateBlock("Intel", "Ssg", "ITDirector", Guid.NewGuid(), "MEBx", 0x10u, out other);
+                }
             }
 
             AmtProvisionWrapper wrapper = AmtProvisionWrapper.Init(APWrapperFactory.APWrapperType.normal);
