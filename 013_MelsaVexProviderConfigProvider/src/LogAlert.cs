@@ -57,9 +57,10 @@ namespace MelsaVex.Provider.ConfigProvider
             }
             catch (Exception ex)
             {
-                // A missing or unreadable file leaves an empty history rather than stopping
-                // construction.
+                // An unreadable file leaves an empty history rather than stopping construction.
+                // The file is then not written, so Log cannot replace the alerts it holds.
                 ISBNHULogger.GetLogger().Log(ISBNHULogLevel.ERROR, "LogAlert", "Failed to load log file : {0}-{1}", ex.GetType().ToString(), ex.Message);
+                _logFileName = null;
             }
         }
 
@@ -108,15 +109,18 @@ namespace MelsaVex.Provider.ConfigProvider
                     // The alert stays in memory even if the file write below fails, so later reads
                     // still see it.
                     _cacheMsgs.msgInfoList.Add(info);
+                    if (_logFileName == null)
+                    {
+                        return false;
+                    }
+                    // FileMode.Create truncates the file, so the whole history is rewritten on every
+                    // call and grows with each alert. The write stays inside the lock, so no other
+                    // Log or GetLog call changes the list or opens the file meanwhile.
+                    fileStream = File.Open(_logFileName, FileMode.Create);
+                    XmlSerializer serializer = new XmlSerializer(typeof(SHMCacheMessage));
+                    serializer.Serialize(fileStream, _cacheMsgs);
+                    fileStream.Close();
                 }
-                // FileMode.Create truncates the file, so the whole history is rewritten on every
-                // call and grows with each alert.
-                fileStream = File.Open(_logFileName, FileMode.Create);
-                XmlSerializer serializer = new XmlSerializer(typeof(SHMCacheMessage));
-                // Serialization runs outside the lock, so a concurrent Log or GetLog call can
-                // change or walk the list while it is being written.
-                serializer.Serialize(fileStream, _cacheMsgs);
-                fileStream.Close();
                 result = true;
             }
             catch (Exception ex)

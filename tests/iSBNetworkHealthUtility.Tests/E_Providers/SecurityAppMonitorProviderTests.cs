@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using MelsaVex.Helper.Constant;
 using MelsaVex.Helper.DataObject;
 using MelsaVex.Helper.MessageHistory;
@@ -72,6 +74,35 @@ namespace iSBNetworkHealthUtility.Tests.Providers
             Assert.Equal("SHM_POLICY_CHANGE", found.messageInfoID);
             Assert.Equal(enumEventSeverity.Warning, found.eventSeverity);
             Assert.DoesNotContain(history.GetLog(now.AddSeconds(1), now.AddMinutes(1)).Cast<ISBNHUMessageInfo>(), m => m.id == id);
+        }
+
+        [Fact]
+        public void AlertsLoggedFromSeveralThreadsAreAllWrittenToTheHistoryFile()
+        {
+            string batch = Guid.NewGuid().ToString();
+            var log = new LogAlert();
+            bool[] written = new bool[16];
+            Parallel.For(0, written.Length, i => written[i] = log.Log(new ISBNHUMessageInfo { id = batch + i, datetime = DateTime.Now, messageInfoID = "SHM_POLICY_CHANGE" }));
+
+            Assert.All(written, Assert.True);
+            Assert.Equal(written.Length, new LogAlert().GetLog(DateTime.MinValue, DateTime.MaxValue).Cast<ISBNHUMessageInfo>().Count(m => m.id.StartsWith(batch)));
+        }
+
+        [Fact]
+        public void AHistoryFileThatCouldNotBeReadIsNotOverwritten()
+        {
+            string id = Guid.NewGuid().ToString();
+            Assert.True(new LogAlert().Log(new ISBNHUMessageInfo { id = id, datetime = DateTime.Now, messageInfoID = "SHM_POLICY_CHANGE" }));
+            string file = Path.Combine(Path.GetDirectoryName(typeof(LogAlert).Assembly.Location), "SatLog.xml");
+            LogAlert log;
+            using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                log = new LogAlert();
+            }
+
+            log.Log(new ISBNHUMessageInfo { id = Guid.NewGuid().ToString(), datetime = DateTime.Now, messageInfoID = "SHM_POLICY_CHANGE" });
+
+            Assert.Contains(new LogAlert().GetLog(DateTime.MinValue, DateTime.MaxValue).Cast<ISBNHUMessageInfo>(), m => m.id == id);
         }
     }
 }
