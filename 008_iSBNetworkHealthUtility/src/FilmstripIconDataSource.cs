@@ -193,7 +193,7 @@ namespace iSBNetworkHealthUtility
             }
             set
             {
-                if (m_strToolTip.Equals(value) != true)
+                if (string.Equals(m_strToolTip, value) != true)
                 {
                     //Set the value of ToolTip
                     m_strToolTip = value;

@@ -87,6 +87,12 @@ namespace iSBNetworkHealthUtility.Tests.Pages
             ds.ToolTipProperty = "d";
 
             Assert.Equal(new[] { "UsageIDProperty", "FiendlyNameProperty", "IPAddressProperty", "SystemIDProperty", "ToolTipProperty" }, names);
+
+            // An IP-only icon of another list starts without a tooltip.
+            FilmstripIconDataSource other = new FilmstripIconDataSource("127.0.0.1", enumComputerErrorType.errNone, enumUsageListID.UsbBlocking, false);
+            other.PropertyChanged += (s, e) => names.Add(e.PropertyName);
+            other.ToolTipProperty = "e";
+            Assert.Equal("ToolTipProperty", names.Last());
         }
     }
 }
