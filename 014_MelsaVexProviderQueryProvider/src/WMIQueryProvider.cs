@@ -646,7 +646,8 @@ namespace MelsaVex.Provider.QueryProvider
                     if (!sh.GetBasicOSInfo())
                         return InventoryQueryResult.QUERY_CMD_FAIL;
 
-                    sh.GetHWAssetInfo(out info);
+                    if (sh.GetHWAssetInfo(out info) != ProviderStatus.PROVIDER_SUCCESS)
+                        return InventoryQueryResult.QUERY_CMD_FAIL;
                 }
                 catch (Exception ex)
                 {
@@ -685,7 +686,8 @@ namespace MelsaVex.Provider.QueryProvider
 
                 try
                 {
-                    sh.GetDiskUtilization(out info);
+                    if (sh.GetDiskUtilization(out info) != ProviderStatus.PROVIDER_SUCCESS)
+                        return InventoryQueryResult.QUERY_CMD_FAIL;
                 }
                 catch (Exception ex)
                 {
@@ -723,7 +725,8 @@ namespace MelsaVex.Provider.QueryProvider
                     if (!sh.GetBasicOSInfo())
                         return InventoryQueryResult.QUERY_CMD_FAIL;
 
-                    sh.GetSecurityCenterAsset(out info);
+                    if (sh.GetSecurityCenterAsset(out info) != ProviderStatus.PROVIDER_SUCCESS)
+                        return InventoryQueryResult.QUERY_CMD_FAIL;
 
                     // Here the field selection sits inside the try block, so an exception while
                     // reading any property of the result is also logged and reported as
@@ -769,7 +772,8 @@ namespace MelsaVex.Provider.QueryProvider
 
                 try
                 {
-                    sh.GetBitlockerAsset(out info);
+                    if (sh.GetBitlockerAsset(out info) != ProviderStatus.PROVIDER_SUCCESS)
+                        return InventoryQueryResult.QUERY_CMD_FAIL;
                 }
                 catch (Exception ex)
                 {
@@ -802,7 +806,11 @@ namespace MelsaVex.Provider.QueryProvider
 
                     try
                     {
-                        sh.GetSystemBackupInfo(out info);
+                        if (!sh.GetBasicOSInfo())
+                            return InventoryQueryResult.QUERY_CMD_FAIL;
+
+                        if (sh.GetSystemBackupInfo(out info) != ProviderStatus.PROVIDER_SUCCESS)
+                            return InventoryQueryResult.QUERY_CMD_FAIL;
                     }
                     catch (Exception ex)
                     {
