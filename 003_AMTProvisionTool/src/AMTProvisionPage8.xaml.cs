@@ -57,6 +57,11 @@ namespace AMTProvisionTool
         public override bool OnExecute()
         {
             AmtProvisionWrapper AmtWrapper = AmtProvisionWrapper.GetWrapper();
+            // Skipped questions leave the hidden grid unchecked and unused.
+            if (m_chkSkipQuestions.IsChecked == true)
+            {
+                return true;
+            }
             // A non-empty message means the grid's input is invalid, and the page stays here.
             string strMsgBox = SecurityQuestionGrid.CheckInputInvalid();
             if(!string.IsNullOrEmpty(strMsgBox))
@@ -125,7 +130,7 @@ namespace AMTProvisionTool
         }
 
         /// <summary>
-        /// Checking this box only hides the grid; OnExecute still validates the grid and uses its
+        /// Checking this box hides the grid; OnExecute then neither validates it nor uses its
         /// answers.
         /// </summary>
         private void m_chkSkipQuestions_Checked(object sender, RoutedEventArgs e)
