@@ -178,7 +178,7 @@ namespace MelsaVex.Provider.ConfigProvider
         }        
 
         // Private Variables
-        private string m_updateXmlURL = "http://updates.example/support/Update.xml";
+        private string m_updateXmlURL = "https://updates.example/support/Update.xml";
         private string m_originalVersion;
         private string m_updateName;
         private string m_newVersion;
