@@ -20,9 +20,9 @@ namespace AMTProvisionTool
         }
 
         /// <summary>
-        /// Flags are matched without regard to case. The password flag takes the next argument as
-        /// it stands, and when it is the last argument it is ignored. Values are reset on every
-        /// call, and a repeated flag keeps the last value.
+        /// Flags are matched without regard to case. The password flag reads the password from the
+        /// first line of standard input, where the tray program writes it. Values are reset on
+        /// every call.
         /// </summary>
         public static void ParseCmdline()
         {
@@ -41,10 +41,9 @@ namespace AMTProvisionTool
                 {
                     _bySti = true;
                 }
-                else if (buf.Equals(AMTProvisionToolConstants.ItdPassword.ToLower()) && i + 1 < paras.Length)
+                else if (buf.Equals(AMTProvisionToolConstants.ItdPassword.ToLower()))
                 {
-                    buf = paras[++i];
-                    _itdPassword = buf;
+                    _itdPassword = Console.In.ReadLine() ?? string.Empty;
                 }
             }
         }        

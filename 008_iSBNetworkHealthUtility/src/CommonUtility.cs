@@ -174,28 +174,37 @@ namespace iSBNetworkHealthUtility
         {
             //check if settion exist
             SystemTrayIcon tryIcon = ((App)System.Windows.Application.Current).GetTrayIcon();
+            string password = null;
             if (null != tryIcon)
             {
-                string password = tryIcon.MonitoringAccountPassword;
+                password = tryIcon.MonitoringAccountPassword;
 
-                // The password is passed on the command line only when one is set; without it
-                // strParam is used unchanged.
+                // The password flag is passed only when a password is set, and the password itself
+                // goes to the tool's standard input, out of its command line; without it strParam
+                // is used unchanged.
                 if (false == string.IsNullOrEmpty(password))
                 {
                     if (string.IsNullOrEmpty(strParam))
                     {
-                        //id and password follow password
-                        strParam = AMTProvisionToolConstants.ItdPassword + " " + password;
+                        strParam = AMTProvisionToolConstants.ItdPassword;
                     }
                     else
                     {
-                        strParam = strParam + " " + AMTProvisionToolConstants.ItdPassword + " " + password;
+                        strParam = strParam + " " + AMTProvisionToolConstants.ItdPassword;
                     }
                 }
             }
 
             // The tool is started from the application's working directory and is not waited on.
-            System.Diagnostics.Process.Start(((App)System.Windows.Application.Current).GetCurrentWorkingDirectory() + AMTProvisionToolConstants.ProcessName, strParam);
+            System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(((App)System.Windows.Application.Current).GetCurrentWorkingDirectory() + AMTProvisionToolConstants.ProcessName, strParam);
+            startInfo.UseShellExecute = false;
+            startInfo.RedirectStandardInput = (false == string.IsNullOrEmpty(password));
+            System.Diagnostics.Process tool = System.Diagnostics.Process.Start(startInfo);
+            if (startInfo.RedirectStandardInput)
+            {
+                tool.StandardInput.WriteLine(password);
+                tool.StandardInput.Close();
+            }
         }
         #endregion
     }
