@@ -126,7 +126,6 @@ namespace AMTProvisionTool
             // remove one that existed before this call.
             AmtEnterprise existingEnterprise = GetEnterprise(enterprise);
             m_enterprise = null;
-            m_application = null;
             if (existingEnterprise == null)
             {
                 m_enterprise = this.m_storage.AddEnterpriseEntry(enterprise);
